@@ -1,0 +1,15 @@
+using Xamarin.Forms;
+
+namespace GroupDiscount.Custom_Renderers
+{
+    /// <summary>
+    /// Adds no members; as a distinct type it can get its own platform renderer.
+    /// </summary>
+    public class CustomFrame : Frame
+    {
+        public CustomFrame()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GroupDiscount {
+    /// <summary>
+    /// Has no members in this file.
+    /// </summary>
+    class Droid {
+    }
+}

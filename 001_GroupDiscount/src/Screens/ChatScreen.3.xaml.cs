@@ -1,0 +1,484 @@
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using System.Threading.Tasks;
+using System.Linq;
+using GroupDiscount.DataObjects;
+using WindowsAzure.Messaging;
+using GroupDiscount.Services;
+using Newtonsoft.Json;
+using Plugin.Media;
+using Microcharts;
+using FFImageLoading.Forms;
+using Plugin.Media.Abstractions;
+using GroupDiscount.Helpers;
+using Plugin.Permissions.Abstractions;
+using FFImageLoading.Transformations;
+using SkiaSharp.Views.Forms;
+using SkiaSharp;
+using FFImageLoading;
+using Plugin.Connectivity;
+
+namespace GroupDiscount.Screens
+{
+    public partial class ChatScreen : ContentPage
+    {
+        private void VoteServices_OnResultReceived(object sender, VoteResult e)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                GroupToSave newGroup;
+                if (e.voteResult == 1)
+                {
+                    // A vote result always clears the proposal. It is reset to default(DateTime),
+                    // and only a passed vote (voteResult 1) stores an agreed date.
+                    group.ProposedDate = new DateTime();
+                    group.AgreedDate = e.proposedDate;
+                    newGroup = new GroupToSave() { groupID = group.GroupID, agreedDate = group.AgreedDate, proposedDate = group.ProposedDate };
+                    // The agreed date is written to the local database before the dialog is shown,
+                    // so it is still there after the app restarts.
+                    await App.Database.SaveGroup(newGroup);
+                    VoteResultTitle.Text = "Vote Passed!";
+                    VoteResultShadow.Text = "Vote Passed!";
+                    // TimeOfDay.Minutes is an int with no padding, so minutes 0 to 9 get a literal
+                    // "0" added. For example, 14:05 is shown as "14:05" and not "14:5". The hour
+                    // is never padded, so 9:30 is shown as "9:30". The date part uses the date of
+                    // proposedDate before conversion to local time, while the hour and minutes use
+                    // local time, so near midnight the two can refer to different days.
+                    if (e.proposedDate.ToLocalTime().TimeOfDay.Minutes > 9)
+                    {
+                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VotingStatus.Text = "Meeting on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                    }
+                    else {
+                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VotingStatus.Text = "Meeting on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                    }
+                        
+                    
+                }
+                else {
+                    group.ProposedDate = new DateTime();
+                    group.AgreedDate = new DateTime();
+                    // On a failed or expired vote, this cleared record is built but never saved,
+                    // so the stored group keeps whatever dates were saved last.
+                    newGroup = new GroupToSave();
+                    newGroup.groupID = group.GroupID;
+                    newGroup.agreedDate = group.AgreedDate;
+                    newGroup.proposedDate = group.ProposedDate;
+                    // Any voteResult other than 1 or 0 is treated as expired.
+                    if (e.voteResult == 0)
+                    {
+                        VoteResultTitle.Text = "Vote did not pass!";
+                        VoteResultShadow.Text = "Vote did not pass!";
+                        VoteResult.Text = "A consensus was not reached!";
+                        ResultShadowText.Text = "A consensus was not reached!";
+                    }
+                    else {
+                        VoteResultTitle.Text = "Vote expired!";
+                        VoteResultShadow.Text = "Vote expired!";
+                        VoteResult.Text = "Some members did not vote in time!";
+                        ResultShadowText.Text = "Some members did not vote in time!";
+                    } 
+                    VotingStatus.Text = "No date or time agreed yet.";
+                }
+                Result.IsVisible = true;
+                ResultShadow.IsVisible = true;
+                Vote.IsVisible = false;
+                VoteShadow.IsVisible = false;
+                ProposeVote.IsVisible = false;
+                proposeVoteShadow.IsVisible = false;
+                GrayLayout.IsVisible = true;
+                VoteBox.IsVisible = true;
+                VoteBoxShadow.IsVisible = true;
+                // FadeTo is started without being awaited, so the three fades run at the same time
+                // while this handler goes on.
+                GrayLayout.FadeTo(0.7, 200);
+                VoteBox.FadeTo(1, 200);
+                VoteBoxShadow.FadeTo(0.5, 200);
+                yesImage.IsVisible = true;
+                noImage.IsVisible = true;
+                yesNumber.Text = e.yes;
+                noNumber.Text = e.no;
+                // Clearing these flags allows a new vote request to be accepted. It also stops the
+                // button-highlight loop in optionSelected, which spins while underVote is true.
+                hasAlreadyVoted = false;
+
+                callVoteButton.BackgroundColor = Color.FromHex("#2f5597");
+                underVote = false;
+
+            });
+        }
+
+        private void VoteServices_OnVoteRequestReceived(object sender, Vote e)
+        {
+            // While hasAlreadyVoted is set, incoming vote requests are ignored entirely, including
+            // the date save and the dialog.
+            if (!hasAlreadyVoted)
+            {
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    group.ProposedDate = e.proposedDate;
+                    var newGroup = new GroupToSave() { groupID = group.GroupID, agreedDate = group.AgreedDate, proposedDate = group.ProposedDate };
+                    // The proposed date is saved as soon as the request arrives, keeping the
+                    // agreed date that was already there.
+                    await App.Database.SaveGroup(newGroup);
+                    VotingStatus.Text = "Voting in progress....";
+                    if (e.proposedDate.ToLocalTime().TimeOfDay.Minutes > 9)
+                    {
+                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                    }
+                    else {
+                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+
+                    }
+                    Vote.IsVisible = true;
+                    VoteShadow.IsVisible = true;
+                    ProposeVote.IsVisible = false;
+                    proposeVoteShadow.IsVisible = false;
+                    Result.IsVisible = false;
+                    ResultShadow.IsVisible = false;
+                    GrayLayout.IsVisible = true;
+                    VoteBox.IsVisible = true;
+                    VoteBoxShadow.IsVisible = true;
+                    // Setting this keeps the option-3 loop in optionSelected highlighting the
+                    // call-vote button until a result clears it.
+                    underVote = true;
+                    GrayLayout.FadeTo(0.7, 200);
+                    VoteBox.FadeTo(1, 200);
+                    VoteBoxShadow.FadeTo(0.5, 200);
+
+
+                });
+            }       
+        }
+        private async void _chatServices_OnMessageReceived(object sender, ChatMessage e)
+        {
+            // Nothing is handled until firstStart is cleared, so messages that arrive while the
+            // screen is still starting up are ignored.
+            if (!firstStart)
+            {
+                // Messages reach this handler more than once, so an exact repeat of the last
+                // message accepted is dropped here. The repeat is let through again later, after
+                // the time check in the else branch.
+                if (!new KellermanSoftware.CompareNetObjects.CompareLogic().Compare(e, previousChatMessage).AreEqual)
+                {
+                    if (e.groupID == groupID)
+                    {
+                        group.Messages.Add(new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID });
+                        // A separate copy is stored so that the next comparison is made against
+                        // the fields of this message and not against the object the service passed
+                        // in.
+                        previousChatMessage = new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID };
+                        // This timestamp is the reference for the repeat window in the else
+                        // branch. It must be set every time a message is accepted.
+                        datetime = System.DateTime.Now;
+                        await App.Database.SaveMessageAsync(new ChatMessage()
+                        {
+                            Username = e.Username,
+                            userID = e.userID,
+                            Message = e.Message,
+                            groupID = groupID,
+                        });
+                        // A sender who is not in the local member list means the membership
+                        // changed, for example through a join or a system notice. In that case the
+                        // group is reloaded instead of drawing the message, and the reload is
+                        // skipped once this user has left.
+                        if (group.GroupMembers.Where(u => u.User.UserID == e.userID).ToList().Count == 0)
+                        {
+                            if (!left)
+                            {
+
+                                if (e.userID == "0")
+                                {
+                                    // This flag is set before UpdateGroupInfo runs so that the
+                                    // reload can tell a system message caused it.
+                                    systemMessage = true;
+                                }
+                                await UpdateGroupInfo();
+                            }
+                        }
+                        else {
+                            Color textColor;
+                            Color color;
+                            LayoutOptions alignment;
+                            LayoutOptions location;
+                            double leftWidht, leftheight, rightwidht, rightheight;
+                            if (e.userID == Application.Current.Properties["UserID"].ToString())
+                            {
+                                textColor = Color.White;
+                                color = Color.FromHex("#2f5597");
+                                alignment = LayoutOptions.End;
+                                location = LayoutOptions.End;
+                                leftWidht = 0;
+                                leftheight = 0;
+                                rightwidht = 50;
+                                rightheight = 50;
+                            }
+                            else if (e.userID == "0")
+                            {
+                                textColor = Color.Green;
+                                color = Color.Transparent;
+                                alignment = LayoutOptions.Center;
+                                location = LayoutOptions.Center;
+                                leftWidht = 0;
+                                leftheight = 0;
+                                rightwidht = 0;
+                                rightheight = 0;
+                            }
+                            else {
+                                textColor = Color.Black;
+                                color = Color.White;
+                                alignment = LayoutOptions.Start;
+                                location = LayoutOptions.Start;
+                                leftWidht = 50;
+                                leftheight = 50;
+                                rightwidht = 0;
+                                rightheight = 0;
+                            }
+                            ImageSource imageLeftSource = null;
+                            ImageSource imageRightSource = null;
+                            if (e.userID == Application.Current.Properties["UserID"].ToString())
+                            {
+                                // Single throws if userImages has no entry for this user, or more
+                                // than one. Every member shown must already have exactly one image
+                                // loaded.
+                                imageRightSource = userImages.Where(i => i.Key == e.userID).Single().Value;
+                            }
+                            else if (e.userID != "0")
+                            {
+                                imageLeftSource = userImages.Where(i => i.Key == e.userID).Single().Value;
+                            }
+                            messagesToDisplay.Add(new ChatMessageToDisplay()
+                            {
+                                Username = e.Username,
+                                Message = e.Message,
+                                textColor = textColor,
+                                color = color,
+                                alignment = alignment,
+                                location = location,
+                                imageLeft = imageLeftSource,
+                                imageRight = imageRightSource,
+                                widhtLeft = leftWidht,
+                                heightLeft = leftheight,
+                                widhtRight = rightwidht,
+                                heightRight = rightheight
+                            });
+                            // While the user is scrolled away from the bottom, messages from
+                            // others only show the new-messages notice, so the reading position is
+                            // kept. The user's own messages, and any message when already at the
+                            // end, scroll to the newest item.
+                            if (!itemAtEnd && e.userID != Application.Current.Properties["UserID"].ToString())
+                            {
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    NewMessages.IsVisible = true;
+                                });
+                            }
+                            else {
+                                Device.BeginInvokeOnMainThread(() =>
+                                {
+                                    Chat.ScrollTo(messagesToDisplay[messagesToDisplay.Count - 1], ScrollToPosition.End, true);
+                                });
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    double seconds;
+                    if (e.userID == "0")
+                    {
+                        seconds = 10;
+                    }
+                    else
+                    {
+                        seconds = 2;
+                    }
+                    // A message equal to the previous one is accepted again only when enough time
+                    // has passed since the last accepted message. System messages (userID "0")
+                    // must wait 10 seconds and others wait 2. For example, a repeat that arrives
+                    // 1.5 seconds after a user message is dropped, and one that arrives at 2.5
+                    // seconds is shown again.
+                    if (System.DateTime.Now > datetime.AddSeconds(seconds))
+                    {
+                        if (e.groupID == groupID)
+                        {
+                            group.Messages.Add(new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID });
+                            previousChatMessage = new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID };
+                            datetime = System.DateTime.Now;
+                            await App.Database.SaveMessageAsync(new ChatMessage()
+                            {
+                                Username = e.Username,
+                                userID = e.userID,
+                                Message = e.Message,
+                                groupID = groupID,
+                            });
+                            if (group.GroupMembers.Where(u => u.User.UserID == e.userID).ToList().Count == 0)
+                            {
+                                if (!left)
+                                {
+                                    if (e.userID == "0")
+                                    {
+                                        systemMessage = true;
+                                    }
+                                    await UpdateGroupInfo();
+                                }
+                            }
+                            else {
+                                // Unlike the first branch, this one has no separate style for
+                                // userID "0". A system message that reaches this point is styled
+                                // as a message from another member.
+                                Color textColor;
+                                Color color;
+                                LayoutOptions alignment;
+                                LayoutOptions location;
+                                double leftWidht, leftheight, rightwidht, rightheight;
+                                if (e.userID == Application.Current.Properties["UserID"].ToString())
+                                {
+                                    textColor = Color.White;
+                                    color = Color.FromHex("#2f5597");
+                                    alignment = LayoutOptions.End;
+                                    location = LayoutOptions.End;
+                                    leftWidht = 0;
+                                    leftheight = 0;
+                                    rightwidht = 50;
+                                    rightheight = 50;
+                                }
+                                else {
+                                    textColor = Color.Black;
+                                    color = Color.White;
+                                    alignment = LayoutOptions.Start;
+                                    location = LayoutOptions.Start;
+                                    leftWidht = 50;
+                                    leftheight = 50;
+                                    rightwidht = 0;
+                                    rightheight = 0;
+                                }
+                                ImageSource imageLeftSource = null;
+                                ImageSource imageRightSource = null;
+                                if (e.userID == Application.Current.Properties["UserID"].ToString())
+                                {
+                                    // Single throws when the sender has no image entry, in the
+                                    // same way as the first branch.
+                                    imageRightSource = userImages.Where(a => a.Key == e.userID).Single().Value;
+                                }
+                                else {
+
+                                    imageLeftSource = userImages.Where(a => a.Key == e.userID).Single().Value;
+
+                                }
+                                messagesToDisplay.Add(new ChatMessageToDisplay()
+                                {
+                                    Username = e.Username,
+                                    Message = e.Message,
+                                    textColor = textColor,
+                                    color = color,
+                                    alignment = alignment,
+                                    location = location,
+                                    imageLeft = imageLeftSource,
+                                    imageRight = imageRightSource,
+                                    widhtLeft = leftWidht,
+                                    heightLeft = leftheight,
+                                    widhtRight = rightwidht,
+                                    heightRight = rightheight
+                                });
+                                if (!itemAtEnd && e.userID != Application.Current.Properties["UserID"].ToString())
+                                {
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        NewMessages.IsVisible = true;
+                                    });
+                                }
+                                else {
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        Chat.ScrollTo(messagesToDisplay[messagesToDisplay.Count - 1], ScrollToPosition.End, true);
+                                    });
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+                  
+        }
+
+        protected override async void OnDisappearing()
+        {
+
+            // When the page disappears because an ad is being shown, the open-group marker is kept
+            // so that returning to the chat is still treated as the group being open.
+            if (!onAd)
+            {
+                Application.Current.Properties.Remove("GroupOpen");
+                await Application.Current.SavePropertiesAsync();
+                MessagingCenter.Send<Page, string>(this, "Dismiss", "");
+            }
+            // The service events are unsubscribed whenever the page disappears, so the handlers do
+            // not run against a page that is no longer showing. Whatever shows the page again has
+            // to subscribe them again.
+            MessagingCenter.Unsubscribe<object, bool>(this, "ShowedAd");
+            _chatServices.OnMessageReceived -= _chatServices_OnMessageReceived;
+            voteServices.OnVoteRequestReceived -= VoteServices_OnVoteRequestReceived;
+            voteServices.OnResultReceived -= VoteServices_OnResultReceived;
+            base.OnDisappearing();
+        }
+
+        public async Task optionSelected(chatOptionsSummary option)
+        {
+            options.FadeTo(0, 200);
+            optionsShadow.FadeTo(0, 200);
+            // The option work runs on a worker thread so that the blocking Thread.Sleep loop does
+            // not freeze the UI.
+            await Task.Run(async () => { 
+            switch (option.Index)
+            {
+                case 0:
+                    //REFRESH GROUP
+                    await UpdateGroupInfo();
+                    break;
+                case 3:
+                    // The loop body runs at least once and then repeats every 200 ms plus the fade
+                    // time until underVote becomes false. If no vote is active, the button pulses
+                    // exactly once. The touchProposeButton flag stops a second pulse from
+                    // overlapping one that is already running.
+                    do {
+                        if (touchProposeButton == false)
+                        {
+
+                            callVoteButton.BackgroundColor = Color.FromHex("#4472c4");
+                            touchProposeButton = true;
+                            await touchProposeButton1.FadeTo(0.5, 200);
+                            await touchProposeButtonShadow.FadeTo(0.5, 200);
+                            await touchProposeButton1.FadeTo(0, 200);
+                            await touchProposeButtonShadow.FadeTo(0, 200);
+                            touchProposeButton1.Opacity = 1;
+                            touchProposeButtonShadow.Opacity = 1;
+                            touchProposeButton = false;
+                        }
+                        System.Threading.Thread.Sleep(200);
+
+                    } while (underVote == true);
+                    break;
+            }
+            });
+            // These visibility changes happen only after the awaited work finishes. For option 3
+            // that means after the vote has ended, when the panel is reset to the propose view.
+            options.IsVisible = false;
+            optionsShadow.IsVisible = false;
+            ProposeVote.IsVisible = true;
+            proposeVoteShadow.IsVisible = true;
+            Vote.IsVisible = false;
+            VoteShadow.IsVisible = false;
+            Result.IsVisible = false;
+            ResultShadow.IsVisible = false;
+            VoteBox.IsVisible = false;
+            VoteBoxShadow.IsVisible = false;
+        }
+    }
+}
