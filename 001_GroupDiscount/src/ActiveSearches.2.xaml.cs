@@ -42,12 +42,11 @@ namespace GroupDiscount
                     activeSearches = await getTable();
                     // The cached groups are wiped before the loop refills them, so an exception
                     // inside the loop leaves only the groups saved so far; the fallback then shows
-                    // that partial set.
+                    // that partial set. A group is saved after its attraction and image, so every
+                    // cached group can be read back.
                     await App.Database.ResetGroups();
                     for (int i = 0; i < activeSearches.Count; i++)
                     {
-                        await App.Database.SaveGroupAsync(new UserAttractionInterestWithoutAttraction { GroupID = activeSearches[i].GroupID, UserID = activeSearches[i].UserID, AttractionID = activeSearches[i].Attraction.AttractionID, StartDate = activeSearches[i].StartDate, EndDate = activeSearches[i].EndDate, OurNumberOfPeople = activeSearches[i].OurNumberOfPeople, TotalNumberOfPeople = activeSearches[i].TotalNumberOfPeople });
-
                         Attraction temp = activeSearches[i].Attraction;
                         // An attraction's image is fetched from the server only when no cached
                         // copy exists; later refreshes reuse the cached bytes.
@@ -68,6 +67,7 @@ namespace GroupDiscount
                         // The attraction is stored without its image; the image lives in its own
                         // table and is reattached on every cache read.
                         await App.Database.SaveAttractionAsync(new Attraction { AttractionID = temp.AttractionID, Name = temp.Name, NormalPrice = temp.NormalPrice, GroupPrice = temp.GroupPrice, CanBuyAtBooth = temp.CanBuyAtBooth, Address = temp.Address, AttractionTypeID = temp.AttractionTypeID, City = temp.City, Description = temp.Description, Latitude = temp.Latitude, Longitude = temp.Longitude, MinimumNumber = temp.MinimumNumber, Website = temp.Website });
+                        await App.Database.SaveGroupAsync(new UserAttractionInterestWithoutAttraction { GroupID = activeSearches[i].GroupID, UserID = activeSearches[i].UserID, AttractionID = activeSearches[i].Attraction.AttractionID, StartDate = activeSearches[i].StartDate, EndDate = activeSearches[i].EndDate, OurNumberOfPeople = activeSearches[i].OurNumberOfPeople, TotalNumberOfPeople = activeSearches[i].TotalNumberOfPeople });
                     }
                 }
                 else
@@ -93,8 +93,8 @@ namespace GroupDiscount
             // caught and ends the method with the loading overlay still shown.
             if (connState == 1)
             {
-                // activeSearches is not cleared first, so entries added before the exception
-                // remain and cached entries are appended after them.
+                // The server's entries are dropped, so only the cached ones are shown.
+                activeSearches.Clear();
                 List<UserAttractionInterestWithoutAttraction> savedGroups = await App.Database.GetGroupsAsync();
                 for (int i = 0; i < savedGroups.Count; i++)
                 {
@@ -142,7 +142,7 @@ namespace GroupDiscount
                 {
                     progressColor = SKColor.Parse("#00e500"); //Green
                 }
-                var entries = new[] { new Entry(percent) { Color = progressColor } };
+                var entries = new[] { new Microcharts.Entry(percent) { Color = progressColor } };
                 // MaxValue is fixed at 100, so any percent over 100 is drawn beyond the bar's
                 // scale; the text label below is capped at "100%".
                 var chart = new BarChart { Entries = entries, MaxValue = 100, BackgroundColor = SKColor.Empty };
@@ -168,13 +168,13 @@ namespace GroupDiscount
             LoadingLayout.IsVisible = false;
             SpinningWheel.IsRunning = false;
             activeSearchesView.IsVisible = true;
-            // The empty message is only ever shown here, never hidden, so it stays visible on a
-            // later refresh that finds groups.
+            // The empty message is shown only while there are no groups.
             if (activeSearches.Count == 0)
             {
                 NoGroups.Text = "You are not in any group! \n Register on the Attractions pane!";
                 NoGroups.IsVisible = true;
             }
+            else { NoGroups.IsVisible = false; }
         }
 
         /// <summary>
@@ -335,5 +335,10 @@ namespace GroupDiscount
                 await Navigation.PushAsync(new Screens.ChatScreen(activeSearches[index].GroupID, activeSearches[index].Attraction), false);
             }
         }
+
+        /// <summary>
+        /// Fills the list with the user's searches and groups; the tabs call it when this tab shows.
+        /// </summary>
+        public Task addTokens() => updateList();
     }
 }

@@ -11,6 +11,8 @@ namespace GroupDiscount
 	{
         private sealed partial class av
         {
+            internal ActiveSearches root;
+
             internal object LoadDataTemplate()
             {
                         // One recognizer on the outer layout routes taps anywhere on the card,
@@ -39,7 +41,7 @@ namespace GroupDiscount
                         // 0.8,0.8 with the same 0.95 by 0.9 size, it shows as a half-transparent
                         // shadow down and right of the panel.
                         mainAbLayout.Children.Add(framebackward, 
-                            layoutBounds: new Rectangle(0.8,0.8,0.95,0.9), 
+                            bounds: new Rectangle(0.8,0.8,0.95,0.9), 
                             flags: AbsoluteLayoutFlags.All
                             );
 
@@ -54,7 +56,7 @@ namespace GroupDiscount
                         // Centred at 0.5,0.5, so the white panel covers the shadow except along
                         // its lower-right edge.
                         mainAbLayout.Children.Add(frame,
-                            layoutBounds: new Rectangle(0.5, 0.5, 0.95, 0.9),
+                            bounds: new Rectangle(0.5, 0.5, 0.95, 0.9),
                             flags: AbsoluteLayoutFlags.All
                             );
 
@@ -78,7 +80,7 @@ namespace GroupDiscount
 
                         aBLayout.Children.Add(
                             image, 
-                            layoutBounds: new Rectangle(0.05, 0.5, .22, 0.8), 
+                            bounds: new Rectangle(0.05, 0.5, .22, 0.8), 
                             flags: AbsoluteLayoutFlags.All
                             );
 

@@ -7,7 +7,6 @@ namespace GroupDiscount {
     using System.Net.Http;
     using FFImageLoading.Forms;
     using GroupDiscount.Custom_Renderers;
-    using GroupDiscount.CustomCollections;
     using GroupDiscount.DataManagers;
     using Microsoft.AppCenter.Analytics;
     using Microsoft.AppCenter.Crashes;
@@ -34,9 +33,14 @@ namespace GroupDiscount {
         private ObservableCollection<UserAttractionInterest> activeSearches = new ObservableCollection<UserAttractionInterest>();
         
         private BackendManager backendManager = BackendManager.DefaultManager;
+        private bool onUpdate;
+        private int index;
+        private Xamarin.Forms.Maps.Pin pin;
+        private Xamarin.Forms.Maps.Map AddressMap;
         
         public ActiveSearches() {
             this.InitializeComponent();
+            this.activeSearchesView.ItemTemplate = new Xamarin.Forms.DataTemplate(new av { root = this }.LoadDataTemplate);
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
             this.NumberOfPeople.SelectedIndexChanged += NumberOfPeople_SelectedIndexChanged;
             Xamarin.Forms.NavigationPage.SetHasBackButton(this, true);

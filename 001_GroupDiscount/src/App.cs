@@ -10,7 +10,6 @@ using static System.Net.WebRequestMethods;
 using JWT;
 using GroupDiscount.Services;
 using GroupDiscount.DataManagers;
-using GroupDiscount.Utils.Requests;
 using GroupDiscount.Screens;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;

@@ -6,7 +6,6 @@ using FFImageLoading.Transformations;
 using GroupDiscount.DataManagers;
 using GroupDiscount.DataObjects;
 using GroupDiscount.Dependency_Interfaces;
-using GroupDiscount.Views;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
 using Xamarin.Essentials;
@@ -19,7 +18,6 @@ using View = Xamarin.Forms.View;
 
 namespace GroupDiscount
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AttractionMenu : ContentPage
     {
         BackendManager backendManager = BackendManager.DefaultManager;

@@ -486,5 +486,44 @@ namespace GroupDiscount
 
             await GetAttractions();
         }
+
+        /// <summary>
+        /// Puts the tiles on the tab: the first call loads the filters and the attractions through
+        /// StartUp; once ready is set, StartUp only shows the offline state when there is no
+        /// Internet, and OnAppearing does the reloading.
+        /// </summary>
+        public Task addTokens()
+        {
+            StartUp();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// A cold start from a notification: opens the notified group's chat (the tabs hold its
+        /// id) over this tab.
+        /// </summary>
+        public async Task NavigateToNotificationAttractionPage(Attraction attraction)
+        {
+            await Navigation.PushAsync(new Screens.ChatScreen(((Screens.GDTabbedPage)Parent).notificationGroup, attraction));
+        }
+
+        /// <summary>
+        /// Online: the search bar gets its colour and controls back.
+        /// </summary>
+        public void recolment()
+        {
+            filterFrame.IsEnabled = true;
+            searchBox.IsEnabled = true;
+            filterFrame.BackgroundColor = Color.Green;
+        }
+
+        /// <summary>
+        /// Offline: addTokens (StartUp) has greyed the search bar and shown the no-Internet
+        /// message; Register goes off as well.
+        /// </summary>
+        public void showBarChart()
+        {
+            RegisterButton.IsEnabled = false;
+        }
     }
 }

@@ -7,11 +7,6 @@ namespace GroupDiscount
 {
     public partial class AttractionMenu : ContentPage
     {
-        public AttractionMenu()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Maps a font to the per-platform name form: iOS takes a family name, Android a
         /// "file.ttf#Family" path. Other platforms get null, leaving the default font.
@@ -258,6 +253,8 @@ namespace GroupDiscount
             searchBox.VerticalOptions = LayoutOptions.FillAndExpand;
             searchBox.HorizontalOptions = LayoutOptions.FillAndExpand;
             searchBox.Completed += Entry_Completed;
+            searchBox.TextChanged += searchBox_TextChanged;
+            searchBox.Unfocused += searchBox_Unfocused;
             searchBox.FontFamily = calibri;
 
             var searchStack = new StackLayout

@@ -99,6 +99,10 @@ namespace GroupDiscount
             if (lastTag == lastTag)
             {
                 lastTag = 0;
+                // One typed text can start several searches (TextChanged, Completed, Unfocused): the
+                // last to finish replaces the tiles of the others.
+                attractionItems.RowDefinitions.Clear();
+                attractionItems.Children.Clear();
                 var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
                 //configuration for what columns and rows will be used for the menu
                 int row = 1, column = 1;

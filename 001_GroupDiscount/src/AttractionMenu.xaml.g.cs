@@ -1,7 +1,70 @@
 #pragma warning disable 1591
+using Xamarin.Forms;
 
 namespace GroupDiscount {
     public partial class AttractionMenu : Xamarin.Forms.ContentPage {
+        
+        private Xamarin.Forms.AbsoluteLayout AttractionMenuRoot;
+        private Xamarin.Forms.ScrollView AttractionView;
+        private Xamarin.Forms.Grid attractionItems;
+        private Xamarin.Forms.Label NoAttractions;
+        private Xamarin.Forms.AbsoluteLayout LoadingLayout;
+        private Xamarin.Forms.ActivityIndicator SpinningWheel;
+        private Xamarin.Forms.Frame filterFrameShadow;
+        private Xamarin.Forms.StackLayout filterShadow;
+        private Xamarin.Forms.ListView FiltersShadow;
+        private Custom_Renderers.CustomEntry searchBox;
+        private Xamarin.Forms.Frame filterFrame;
+        private Xamarin.Forms.Image filterImage;
+        private Xamarin.Forms.StackLayout FilterLayout;
+        private Xamarin.Forms.ListView Filters;
+        private Xamarin.Forms.AbsoluteLayout GrayLayout;
+        private Xamarin.Forms.StackLayout AttractionInfoShadow;
+        private Xamarin.Forms.Label DescriptionShadow;
+        private Xamarin.Forms.Button dummyButton;
+        private Xamarin.Forms.StackLayout AttractionInfo;
+        private Custom_Renderers.CustomFrame AttractionInfoFrame;
+        private Xamarin.Forms.AbsoluteLayout MapLayout;
+        private FFImageLoading.Forms.CachedImage AttractionImage;
+        private Xamarin.Forms.Label AttractionName;
+        private Xamarin.Forms.Label Prices;
+        private Xamarin.Forms.Label Description;
+        private Xamarin.Forms.Button RegisterButton;
+        private Xamarin.Forms.Label MinimumNumber;
+        private Custom_Renderers.AdBanner AttractionBanner;
+        private Xamarin.Forms.StackLayout AttractionRegistrationShadow;
+        private Xamarin.Forms.StackLayout AttractionRegistrationStackShadow;
+        private Xamarin.Forms.Label NumberOfPeopleLabelShadow;
+        private Xamarin.Forms.Entry NumberOfPeopleShadow;
+        private Xamarin.Forms.Label StartDatePickerShadow;
+        private Xamarin.Forms.DatePicker StartDateShadow;
+        private Xamarin.Forms.Label EndDatePickerShadow;
+        private Xamarin.Forms.DatePicker EndDateShadow;
+        private Xamarin.Forms.StackLayout AttractionRegistration;
+        private Xamarin.Forms.StackLayout AttractionRegistrationStack;
+        private Xamarin.Forms.Label NumberOfPeopleLabel;
+        private Custom_Renderers.CustomPicker NumberOfPeople;
+        private Xamarin.Forms.Label StartDatePicker;
+        private Xamarin.Forms.DatePicker StartDate;
+        private Xamarin.Forms.Label EndDatePicker;
+        private Xamarin.Forms.DatePicker EndDate;
+        private Xamarin.Forms.Button ConfirmButton;
+
+        private sealed class bx
+        {
+            internal AttractionMenu root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => CreateFilterCell();
+        }
+
+        private sealed class bz
+        {
+            internal AttractionMenu root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => CreateFilterCell();
+        }
         
         private void __InitComponentRuntime() {
             Xamarin.Forms.Xaml.Extensions.LoadFromXaml<AttractionMenu>(this, typeof(AttractionMenu));

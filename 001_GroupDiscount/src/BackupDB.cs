@@ -183,7 +183,8 @@ namespace GroupDiscount {
                         await database.Table<Attraction>().Where(i => i.AttractionID == attractionToCompare).DeleteAsync();
                         // GroupToSave keys groups by int while the other tables use strings, so
                         // the ID is parsed here and throws if it is not numeric.
-                        await database.Table<GroupToSave>().Where(i => i.groupID == int.Parse(groupToCompare)).DeleteAsync();
+                        int groupNumber = int.Parse(groupToCompare);
+                        await database.Table<GroupToSave>().Where(i => i.groupID == groupNumber).DeleteAsync();
                         foreach (GroupMemberToSave member in allMembers) {
                             if (member.groupIDandUserID.Substring(0, member.groupIDandUserID.IndexOf(",")) == groupToCompare) {
                                 await database.Table<GroupMemberToSave>().Where(i => i.groupIDandUserID == member.groupIDandUserID).DeleteAsync();

@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
+using Xamarin.Forms.Xaml;
 
 namespace GroupDiscount
 {
@@ -64,7 +65,7 @@ namespace GroupDiscount
             loginRoot.BackgroundColor = Color.FromRgb(255, 196, 9);
             BackgroundColor = Color.FromRgb(255, 196, 9);
             dataprotection.Source = ImageSource.FromResource("GroupDiscount.Resources.unchecked_checkbox.png");
-            termsandconditions.Source = ImageSource.FromResource("GroupDiscount.Resources.unchecked_checkboxbox.png");
+            termsandconditions.Source = ImageSource.FromResource("GroupDiscount.Resources.unchecked_checkbox.png");
             googleSignIn.Source = ImageSource.FromResource("GroupDiscount.Resources.signingoogle.png");
             // Recorded on every construction, including returning users who move on to the tabs
             // straight away.
@@ -101,11 +102,12 @@ namespace GroupDiscount
 
                 if (CrossConnectivity.Current.IsConnected)
                 {
-                    // Refresh the stored token off the UI thread. The continuation runs on a pool
+                    // Refresh the stored token from the UI thread, as its ban alert and Login swap
+                    // touch the UI. The continuation runs on a pool
                     // thread, so the MainPage swap is sent to the main thread. The tabs open only
                     // when the refresh returns true. On false the page stays on the spinner with
                     // both sign-in buttons hidden.
-                    Task.Run(async () => await BackendManager.DefaultManager.refreshToken())
+                    BackendManager.DefaultManager.refreshToken()
                     .ContinueWith(async (result) =>
                     {
                         if (await result)

@@ -18,7 +18,7 @@ namespace GroupDiscount.Droid
         /// </summary>
         public double GetTextWidth(string text)
         {            
-            Rect bounds = new Rect();
+            Android.Graphics.Rect bounds = new Android.Graphics.Rect();
             var textView = new TextView(Xamarin.Forms.Forms.Context);
             var paint = textView.Paint;
             // A null text throws here; an empty string gives zero width.

@@ -297,9 +297,9 @@ namespace GroupDiscount.Droid
                         LoadApplication(new App(groupID, group[0].Attraction));
                     }
                 }
-                else LoadApplication(new App());
+                else LoadApplication(new App(null, null));
             }
-            else LoadApplication(new App());
+            else LoadApplication(new App(null, null));
         }
 
         protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)

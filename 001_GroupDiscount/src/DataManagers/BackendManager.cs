@@ -15,6 +15,7 @@ using GroupDiscount.Screens;
 using Newtonsoft.Json;
 using Microsoft.WindowsAzure.MobileServices.Sync;
 using Plugin.Connectivity;
+using JWT;
 
 namespace GroupDiscount.DataManagers
 {
@@ -27,6 +28,8 @@ namespace GroupDiscount.DataManagers
         MobileServiceClient client;
         private bool reAuthenticating = false;
         public GDTabbedPage tabbedPage;
+        public IReadOnlyList<Page> ActiveSearchNavigationStack => tabbedPage.Children[1].Navigation.NavigationStack;
+        public IReadOnlyList<Page> AttractionNavigationStack => tabbedPage.Children[0].Navigation.NavigationStack;
 
         private BackendManager()
         {
@@ -64,7 +67,7 @@ namespace GroupDiscount.DataManagers
         public bool ValidateToken()
         {
             // Get access token JWT
-            Dictionary<string, object> decodedJWT = JWT.JsonWebToken.DecodeToObject(Application.Current.Properties["AccessToken"].ToString(), String.Empty, false) as Dictionary<string, object>;
+            Dictionary<string, object> decodedJWT = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtBase64UrlEncoder()).DecodeToObject(Application.Current.Properties["AccessToken"].ToString(), String.Empty, false) as Dictionary<string, object>;
             // The claim is read back through JSON deserialization into a string and then parsed as
             // a double, so a number or a quoted number both work.
             string expiry = JsonConvert.DeserializeObject<string>(decodedJWT["exp"].ToString());
@@ -125,7 +128,7 @@ namespace GroupDiscount.DataManagers
                     Application.Current.Properties.Remove("ProfileImage");
                     await Application.Current.SavePropertiesAsync();
 
-                    Application.Current.MainPage = new NavigationPage(new Login())
+                    Application.Current.MainPage = new NavigationPage(new Login(null, null))
                     {
                         BarTextColor = Color.FromRgb(47, 85, 151),
                         BarBackgroundColor = Color.FromRgb(31, 78, 121)
@@ -142,7 +145,7 @@ namespace GroupDiscount.DataManagers
             try
             {
                 // Checks whether Azure access token is expired
-                Dictionary<string, object> decodedJWT = JWT.JsonWebToken.DecodeToObject(client.CurrentUser.MobileServiceAuthenticationToken, String.Empty, false) as Dictionary<string, object>;
+                Dictionary<string, object> decodedJWT = new JWT.JwtDecoder(new JWT.Serializers.JsonNetSerializer(), new JWT.JwtBase64UrlEncoder()).DecodeToObject(client.CurrentUser.MobileServiceAuthenticationToken, String.Empty, false) as Dictionary<string, object>;
                 string expiry = JsonConvert.DeserializeObject<string>(decodedJWT["exp"].ToString());
 
                 System.DateTime expirationDate = new DateTime(1970, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc).AddSeconds(Convert.ToDouble(expiry));
@@ -203,7 +206,7 @@ namespace GroupDiscount.DataManagers
                     Application.Current.Properties.Remove("Name");
                     Application.Current.Properties.Remove("ProfileImage");
 
-                    Application.Current.MainPage = new NavigationPage(new Login())
+                    Application.Current.MainPage = new NavigationPage(new Login(null, null))
                     {
                         BarTextColor = Color.FromRgb(47, 85, 151),
                         BarBackgroundColor = Color.FromRgb(31, 78, 121)

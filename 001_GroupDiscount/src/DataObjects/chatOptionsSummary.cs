@@ -12,5 +12,6 @@ namespace GroupDiscount.DataObjects
         public String optionText { get; set; }
         public Color color { get; set; }
         public Boolean enabled { get; set; }
+        public int Index { get; set; }
     }
 }

@@ -573,5 +573,83 @@ namespace GroupDiscount.Screens
                 AdTimer.Start();
             }
         }
+
+        private async void OptionsList_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            var option = (chatOptionsSummary)e.Item;
+            ((ListView)sender).SelectedItem = null;
+            // Options greyed while offline do nothing.
+            if (!option.enabled)
+                return;
+            await optionSelected(option);
+            View panel = LeaveGroup, shadow = LeaveGroupShadow;
+            switch (chatOptions.IndexOf(option))
+            {
+                case 0:
+                    panel = AttractionInfo;
+                    shadow = AttractionInfoShadow;
+                    AttractionBanner.StartAd(new[] { attraction.Name, attraction.Address, attraction.City });
+                    break;
+                case 1:
+                    panel = members;
+                    shadow = membersShadow;
+                    break;
+                case 2:
+                    panel = AttractionRegistration;
+                    shadow = AttractionRegistrationShadow;
+                    break;
+            }
+            GrayLayout.IsVisible = true;
+            panel.IsVisible = true;
+            shadow.IsVisible = true;
+            GrayLayout.FadeTo(0.7, 200);
+            shadow.FadeTo(0.5, 200);
+            await panel.FadeTo(1, 200);
+        }
+
+        private async void ProposeButton_Clicked(object sender, EventArgs e)
+        {
+            // The box stays open: the proposal comes back to every member, this one too, as the
+            // vote request that turns it into the question.
+            await voteServices.SendProposal(new Vote
+            {
+                userName = Application.Current.Properties["Name"].ToString(),
+                userID = Application.Current.Properties["UserID"].ToString(),
+                groupID = groupID,
+                proposedDate = ProposedDate.Date + ProposedTime.Time
+            });
+        }
+
+        private async void VoteAnswer_Tapped(object sender, EventArgs e)
+        {
+            // One vote per member: further requests are ignored and the call-vote button stays
+            // grey until the result clears hasAlreadyVoted. The box is hidden at once, so a result
+            // arriving soon after is not hidden by a fade still running.
+            hasAlreadyVoted = true;
+            ThisUser.Voted = true;
+            callVoteButton.BackgroundColor = Color.Gray;
+            VoteBox.IsVisible = false;
+            VoteBoxShadow.IsVisible = false;
+            GrayLayout.IsVisible = false;
+            await voteServices.SendVote(new Vote { userID = Application.Current.Properties["UserID"].ToString(), groupID = groupID, vote = sender == yesImage ? 1 : 0 });
+        }
+
+        private async void LeaveButton_Clicked(object sender, EventArgs e)
+        {
+            // left stops the system message about this leave from reloading the group.
+            left = true;
+            await backendManager.removeUserFromGroup(attraction.AttractionID.ToString(), ThisUser.From, ThisUser.To, groupID);
+            await _chatServices.RemoveGroup(groupID);
+            await voteServices.RemoveGroup(groupID);
+            RemoveAllFromView();
+            BackArrow_Tapped(Arrow, EventArgs.Empty);
+        }
+
+        // The Report button of a member row (fw); the row's user id rides on the button's ClassId.
+        private void Button_Clicked(object sender, EventArgs e)
+        {
+            string userID = ((Button)sender).ClassId;
+            DependencyService.Get<IReportUser>().SendEmail(userID, group.GroupMembers.First(m => m.User.UserID == userID).User.Name, groupID);
+        }
     }
 }

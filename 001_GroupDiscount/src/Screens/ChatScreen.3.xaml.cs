@@ -1,20 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Linq;
 using GroupDiscount.DataObjects;
-using WindowsAzure.Messaging;
 using GroupDiscount.Services;
 using Newtonsoft.Json;
 using Plugin.Media;
 using Microcharts;
 using FFImageLoading.Forms;
 using Plugin.Media.Abstractions;
-using GroupDiscount.Helpers;
 using Plugin.Permissions.Abstractions;
 using FFImageLoading.Transformations;
-using SkiaSharp.Views.Forms;
 using SkiaSharp;
 using FFImageLoading;
 using Plugin.Connectivity;
@@ -427,6 +425,143 @@ namespace GroupDiscount.Screens
             voteServices.OnVoteRequestReceived -= VoteServices_OnVoteRequestReceived;
             voteServices.OnResultReceived -= VoteServices_OnResultReceived;
             base.OnDisappearing();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            fireOnAppearing();
+        }
+
+        /// <summary>
+        /// Marks this group open (the push service posts no notification for the open group),
+        /// listens to the chat and vote events that OnDisappearing drops, connects the hubs when
+        /// online and loads the group.
+        /// </summary>
+        public async void fireOnAppearing()
+        {
+            onAd = false;
+            Application.Current.Properties["GroupOpen"] = groupID;
+            await Application.Current.SavePropertiesAsync();
+            MessagingCenter.Subscribe<object, bool>(this, "ShowedAd", (sender, showed) => onAd = showed);
+            _chatServices.OnMessageReceived -= _chatServices_OnMessageReceived;
+            _chatServices.OnMessageReceived += _chatServices_OnMessageReceived;
+            voteServices.OnVoteRequestReceived -= VoteServices_OnVoteRequestReceived;
+            voteServices.OnVoteRequestReceived += VoteServices_OnVoteRequestReceived;
+            voteServices.OnResultReceived -= VoteServices_OnResultReceived;
+            voteServices.OnResultReceived += VoteServices_OnResultReceived;
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                await _chatServices.Connect();
+                await voteServices.Connect();
+            }
+            await UpdateGroupInfo();
+        }
+
+        public void fireOnDisappearing()
+        {
+            OnDisappearing();
+        }
+
+        /// <summary>
+        /// Loads the group from the backend when online and caches its dates, members, their users
+        /// and its messages; offline (or when the backend fails) it is read back from that cache.
+        /// Then shows the messages, the members, the group's end and the voting state.
+        /// </summary>
+        public async Task UpdateGroupInfo()
+        {
+            Group info = null;
+            if (CrossConnectivity.Current.IsConnected)
+            {
+                try
+                {
+                    info = await backendManager.GetGroupInfo(groupID, 100);
+                }
+                catch (Exception)
+                {
+                }
+            }
+            if (info != null)
+            {
+                await App.Database.SaveGroup(new GroupToSave { groupID = info.GroupID, proposedDate = info.ProposedDate, agreedDate = info.AgreedDate });
+                foreach (GroupMemberToSave saved in await App.Database.GetGroupMembers(groupID))
+                {
+                    if (!info.GroupMembers.Any(m => groupID + "," + m.User.UserID == saved.groupIDandUserID))
+                        await App.Database.DeleteGroupMember(saved);
+                }
+                foreach (GroupMember member in info.GroupMembers)
+                {
+                    await App.Database.SaveUser(member.User);
+                    await App.Database.SaveGroupMember(new GroupMemberToSave { groupIDandUserID = groupID + "," + member.User.UserID, from = member.From, to = member.To, numberOfPeople = member.NumberOfPeople, voted = member.Voted, vote = member.Vote });
+                }
+                await App.Database.ResetMessages(groupID);
+                foreach (ChatMessage message in info.Messages)
+                {
+                    message.groupID = groupID;
+                    await App.Database.SaveMessageAsync(message);
+                }
+            }
+            else
+            {
+                GroupToSave saved = await App.Database.GetGroup(int.Parse(groupID));
+                info = new Group { GroupID = int.Parse(groupID), GroupMembers = new List<GroupMember>(), Messages = await App.Database.GetMessagesAsync(groupID) };
+                if (saved != null)
+                {
+                    info.ProposedDate = saved.proposedDate;
+                    info.AgreedDate = saved.agreedDate;
+                }
+                foreach (GroupMemberToSave member in await App.Database.GetGroupMembers(groupID))
+                {
+                    User user = await App.Database.GetUser(member.groupIDandUserID.Substring(member.groupIDandUserID.IndexOf(",") + 1));
+                    info.GroupMembers.Add(new GroupMember { GroupID = groupID, User = user, From = member.from, To = member.to, NumberOfPeople = member.numberOfPeople, Voted = member.voted, Vote = member.vote });
+                }
+            }
+            await Device.InvokeOnMainThreadAsync(() =>
+            {
+                group = info;
+                ThisUser = group.GroupMembers.FirstOrDefault(m => m.User.UserID == Application.Current.Properties["UserID"].ToString());
+                // fillMemberList needs this user among at least one member (an empty cache has none).
+                if (ThisUser != null)
+                {
+                    fillMemberList();
+                    DateTime end = group.GroupMembers.Max(m => m.To);
+                    GroupEnd.Text = "Group open till " + ConvertNumbertoOrder(end.Day) + " " + ConvertMonthToText(end.Month);
+                }
+                messagesToDisplay = new ObservableCollection<ChatMessageToDisplay>(group.Messages.Select(ToDisplay));
+                Chat.ItemsSource = messagesToDisplay;
+                if (messagesToDisplay.Count > 0)
+                    Chat.ScrollTo(messagesToDisplay[messagesToDisplay.Count - 1], ScrollToPosition.End, false);
+                CheckVoting();
+                systemMessage = false;
+                firstStart = false;
+            });
+        }
+
+        /// <summary>
+        /// A stored message styled as _chatServices_OnMessageReceived styles a new one: own on the
+        /// right, system ones (userID "0") centred, others on the left with their pictures.
+        /// </summary>
+        private ChatMessageToDisplay ToDisplay(ChatMessage message)
+        {
+            bool mine = message.userID == Application.Current.Properties["UserID"].ToString();
+            bool system = message.userID == "0";
+            ImageSource image = userImages.FirstOrDefault(i => i.Key == message.userID).Value;
+            LayoutOptions side = mine ? LayoutOptions.End : system ? LayoutOptions.Center : LayoutOptions.Start;
+            return new ChatMessageToDisplay
+            {
+                Username = message.Username,
+                Message = message.Message,
+                textColor = mine ? Color.White : system ? Color.Green : Color.Black,
+                color = mine ? Color.FromHex("#2f5597") : system ? Color.Transparent : Color.White,
+                alignment = side,
+                location = side,
+                imageLeft = mine || system ? null : image,
+                imageRight = mine ? image : null,
+                widhtLeft = mine || system ? 0 : 50,
+                heightLeft = mine || system ? 0 : 50,
+                widhtRight = mine ? 50 : 0,
+                heightRight = mine ? 50 : 0
+            };
         }
 
         public async Task optionSelected(chatOptionsSummary option)

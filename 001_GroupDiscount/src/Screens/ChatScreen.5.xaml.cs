@@ -5,7 +5,6 @@ using FFImageLoading.Transformations;
 
 namespace GroupDiscount.Screens
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatScreen : ContentPage
     {
         /// <summary>

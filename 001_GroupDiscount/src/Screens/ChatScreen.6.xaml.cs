@@ -1,11 +1,7 @@
 using FFImageLoading;
 using FFImageLoading.Transformations;
 
-using GroupDiscount.Codes;
 using GroupDiscount.Custom_Renderers;
-using GroupDiscount.Classes.Model;
-using GroupDiscount.Classes.Controller;
-using GroupDiscount.Classes.Model.Authentication;
 
 using Microcharts;
 using Microcharts.Forms;

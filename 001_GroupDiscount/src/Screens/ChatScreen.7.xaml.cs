@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 
 namespace GroupDiscount.Screens
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChatScreen : ContentPage
     {
         private sealed partial class fw

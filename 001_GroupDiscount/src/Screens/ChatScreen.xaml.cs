@@ -174,6 +174,18 @@ namespace GroupDiscount.Screens
             bool firstStart = true;
             Stopwatch AdTimer = new Stopwatch();
             ChatMessage previousChatMessage = new ChatMessage();
+            public string groupID;
+            Attraction attraction;
+            Group group;
+            GroupMember ThisUser;
+            ChatServices _chatServices;
+            VoteServices voteServices;
+            List<chatOptionsSummary> chatOptions;
+            chatOptionsSummary userDetails, leavegroup;
+            bool underVote, hasAlreadyVoted, left, systemMessage, onAd, touchProposeButton;
+            DateTime datetime;
+            Xamarin.Forms.Maps.Map AddressMap;
+            Pin pin;
             public ChatScreen(string groupID, Attraction attraction)
                 {
                     InitializeComponent();

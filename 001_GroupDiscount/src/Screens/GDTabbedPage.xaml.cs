@@ -15,7 +15,7 @@ namespace GroupDiscount.Screens
     public partial class GDTabbedPage : CustomTabbedPage
     {
         private bool firstStart = true;
-        private string notificationGroup;
+        internal string notificationGroup;
         private Attraction notificationAttraction;
 
         public GDTabbedPage (string groupid, Attraction attraction)
@@ -35,10 +35,14 @@ namespace GroupDiscount.Screens
             // The shared manager keeps one page reference, so the newest instance replaces any
             // earlier one.
             BackendManager.DefaultManager.tabbedPage = this;
+            CurrentPageChanged += GDTabbedPage_CurrentPageChanged;
         }
 
         private async void GDTabbedPage_CurrentPageChanged(object sender, EventArgs e)
         {
+            // The Attractions tab loads its tiles on its first show (later shows reload in its OnAppearing).
+            if (CurrentPage is AttractionMenu)
+                await (CurrentPage as AttractionMenu).addTokens();
             // Reconnection needs full Internet access and a successful token refresh; otherwise
             // the chat and voting services are left untouched.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)

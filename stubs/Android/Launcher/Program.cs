@@ -1,0 +1,83 @@
+// Stands in for the phone's launcher and its user: points the app at the backend, starts MainActivity as the
+// app icon (or, with --groupid, a notification) does, prints the screen, then reads touches from standard input
+// and prints the screen after each.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using GroupDiscount.Stubs;
+
+static class Program
+{
+    const string Help = "commands: show | tap X | type NAME TEXT | pick NAME ITEM | date NAME yyyy-MM-dd | answer TEXT | back | " +
+        "network on|off | push GROUPID MESSAGE | notification | tab TITLE|N | pause | resume | wait | quit  (quote names with spaces)";
+
+    static int Main(string[] args)
+    {
+        string backend = Environment.GetEnvironmentVariable("GROUPDISCOUNT_BACKEND_URL"), groupId = null;
+        string home = Environment.GetEnvironmentVariable("GROUPDISCOUNT_HOME");
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--backend") backend = args[i + 1];
+            else if (args[i] == "--groupid") groupId = args[i + 1];
+            else if (args[i] == "--home") home = args[i + 1];
+            else { Console.Error.WriteLine("usage: [--backend URL] [--groupid ID] [--home DIR]"); return 2; }
+        }
+        if (backend != null) GroupDiscount.Constants.ApplicationURL = backend;
+        // The phone's own home folder; the app's files go to its Documents folder (Screen.AppFolder).
+        home ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "GroupDiscount.Phone");
+        Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(home));
+        Console.WriteLine($"backend: {GroupDiscount.Constants.ApplicationURL}   app folder: {Screen.AppFolder}\n{Help}");
+
+        Assembly.Load("GroupDiscount.Droid"); // the installed app
+        Do(() => Screen.Start(groupId));
+        string line;
+        while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+            if (line.Trim().Length > 0) Do(() => Command(line.Trim()));
+        Environment.Exit(0);
+        return 0;
+    }
+
+    static void Do(Action action)
+    {
+        try { action(); }
+        catch (ScreenException e) { Console.WriteLine("! " + e.Message); }
+        catch (Exception e) { Console.WriteLine("! the app crashed: " + e); }
+        Console.WriteLine(Screen.Show() + "--");
+    }
+
+    static void Command(string line)
+    {
+        string verb = Next(ref line), arg = Next(ref line), rest = line.Trim().Trim('"');
+        string all = (arg + " " + rest).Trim();
+        switch (verb)
+        {
+            case "show": break;
+            case "tap": Screen.Tap(all); break;
+            case "type": Screen.Type(arg, rest); break;
+            case "pick": Screen.Pick(arg, rest); break;
+            case "date": Screen.SetDate(arg, DateTime.ParseExact(rest, "yyyy-MM-dd", CultureInfo.InvariantCulture)); break;
+            case "answer": Screen.Answer(all); break;
+            case "back": Screen.Back(); break;
+            case "network": Screen.SetNetwork(arg == "on"); break;
+            case "push": Screen.Push(arg, rest); break;
+            case "notification": Screen.OpenNotification(); break;
+            case "tab": Screen.Tab(all); break;
+            case "pause": Screen.Pause(); break;
+            case "resume": Screen.Resume(); break;
+            case "wait": Screen.RunUntilIdle(); break;
+            default: Console.WriteLine(Help); break;
+        }
+    }
+
+    // The next word, or a "quoted phrase".
+    static string Next(ref string line)
+    {
+        line = line.TrimStart();
+        int end = line.StartsWith('"') ? line.IndexOf('"', 1) : line.IndexOf(' ');
+        if (end < 0) end = line.Length;
+        string word = line.Substring(0, end).Trim('"');
+        line = end < line.Length ? line.Substring(end + 1) : "";
+        return word;
+    }
+}
