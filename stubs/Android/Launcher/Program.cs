@@ -21,7 +21,10 @@ static class Program
             if (args[i] == "--backend") backend = args[i + 1];
             else if (args[i] == "--groupid") groupId = args[i + 1];
             else if (args[i] == "--home") home = args[i + 1];
-            else { Console.Error.WriteLine("usage: [--backend URL] [--groupid ID] [--home DIR]"); return 2; }
+            else if (args[i] == "--google") Phone.GoogleAccount = args[i + 1];
+            else if (args[i] == "--facebook") Phone.FacebookAccount = args[i + 1];
+            else if (args[i] == "--photo") DeviceState.Gallery.Add(Path.GetFullPath(args[i + 1]));
+            else { Console.Error.WriteLine("usage: [--backend URL] [--groupid ID] [--home DIR] [--google ACCOUNT] [--facebook ACCOUNT] [--photo FILE]"); return 2; }
         }
         if (backend != null) GroupDiscount.Constants.ApplicationURL = backend;
         // The phone's own home folder; the app's files go to its Documents folder (Screen.AppFolder).

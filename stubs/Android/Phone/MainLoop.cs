@@ -98,9 +98,13 @@ namespace GroupDiscount.Stubs
             return true;
         }
 
+        /// <summary>How long nothing may be queued before the app counts as idle (work sent to the thread pool
+        /// without an async handler waiting for it cannot be seen otherwise).</summary>
+        public static int QuietMs { get; set; } = 250;
+
         /// <summary>
-        /// Pumps until the app is quiet: nothing queued and no async handler running (or, while handlers wait,
-        /// nothing queued for busyQuietMs, e.g. behind an open dialog). False when timeoutMs passed first.
+        /// Pumps until the app is quiet: nothing queued for QuietMs and no async handler running (or, while handlers
+        /// wait, nothing queued for busyQuietMs; 100 ms behind an open dialog). False when timeoutMs passed first.
         /// </summary>
         public static bool RunUntilIdle(int timeoutMs = 10000, int busyQuietMs = 1500)
         {
@@ -109,7 +113,7 @@ namespace GroupDiscount.Stubs
             while (clock.ElapsedMilliseconds < timeoutMs)
             {
                 if (RunOne(10)) { quiet.Restart(); continue; }
-                if (running <= 0 && quiet.ElapsedMilliseconds >= 30) return true;
+                if (running <= 0 && quiet.ElapsedMilliseconds >= QuietMs) return true;
                 if (quiet.ElapsedMilliseconds >= (Dialogs.Pending.Count > 0 ? 100 : busyQuietMs)) return true;
             }
             return false;

@@ -258,7 +258,7 @@ namespace GroupDiscount.Stubs
             node.Alt = (e as Entry)?.Placeholder ?? (e as Editor)?.Placeholder ?? (e as Picker)?.Title;
             bool tappable = e is Button || e is ImageButton || e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             if (!(e is Layout || e is BoxView) || node.Name != null || tappable)
-                node.Line = new string(' ', depth * 2) + e.GetType().Name + (node.Name != null ? " " + node.Name : "") + (node.Text != null ? $" \"{node.Text}\"" : "")
+                node.Line = new string(' ', depth * 2) + e.GetType().Name + (node.Name != null ? " " + node.Name : "") + (node.Text != null ? $" \"{node.Text.Replace("\n", "\\n")}\"" : "")
                     + extra + (e is VisualElement x && !x.IsEnabled ? " (disabled)" : "") + (tappable ? " (tap)" : "");
             nodes.Add(node);
             int inner = node.Line != null ? depth + 1 : depth;
@@ -274,7 +274,7 @@ namespace GroupDiscount.Stubs
                     var texts = rowCell is TextCell textCell ? new[] { textCell.Text, textCell.Detail } : rowNodes.Select(r => r.Text);
                     var rowText = string.Join(" | ", texts.Where(t => !string.IsNullOrEmpty(t)));
                     nodes.Add(new Node { E = rowCell, Text = rowText, List = listView, Cell = rowCell, Row = i,
-                        Line = new string(' ', inner * 2) + $"- row {i}: {rowText}" + (rowCell.IsEnabled ? "" : " (disabled)") });
+                        Line = new string(' ', inner * 2) + $"- row {i}: {rowText.Replace("\n", "\\n")}" + (rowCell.IsEnabled ? "" : " (disabled)") });
                     nodes.AddRange(rowNodes.Select(r => { r.Line = null; return r; }));
                 }
                 if (listView.Footer is View footer) Visit(footer, inner, nodes, names, null, null, -1);
