@@ -509,6 +509,7 @@ namespace GroupDiscount
                 Application.Current.Properties["Name"] = nickNameBox.Text;
                 Application.Current.Properties["ProfileImage"] = photoStreamAsByteArray;
                 await Application.Current.SavePropertiesAsync();
+                DependencyService.Get<Dependency_Interfaces.RegisterNotificationHub>().Register();
 
                 // InstallationID is only present if push registration stored one. Tagging the
                 // installation with userID lets notifications be addressed to this user.

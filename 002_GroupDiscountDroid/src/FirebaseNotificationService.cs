@@ -19,10 +19,9 @@ namespace GroupDiscount.Droid
         {
             Log.Debug(TAG, "From: " + message.From);
 
-            // The data indexer has no default, so a push without message or groupid fails before
-            // the empty-body check.
-            string messageBody = message.Data["message"];
-            string groupID = message.Data["groupid"];
+            // A push without message or groupid reads as empty.
+            string messageBody = message.Data.ContainsKey("message") ? message.Data["message"] : null;
+            string groupID = message.Data.ContainsKey("groupid") ? message.Data["groupid"] : null;
             
             if (string.IsNullOrWhiteSpace(messageBody))
                 return;
@@ -30,11 +29,11 @@ namespace GroupDiscount.Droid
             Log.Debug(TAG, "Notification message body: " + messageBody);
             // Alerts when no group is open, or when the open group differs from the message's
             // group; the two conditions exclude each other, so at most one alert is sent.
-            if (!Xamarin.Forms.Application.Current.Properties.ContainsKey("GroupOpen"))
+            if (Xamarin.Forms.Application.Current?.Properties.ContainsKey("GroupOpen") != true)
             {
                 SendNotification(messageBody, groupID);
             }           
-            if (Xamarin.Forms.Application.Current.Properties.ContainsKey("GroupOpen") && (string)Xamarin.Forms.Application.Current.Properties["GroupOpen"].ToString() != groupID)
+            if (Xamarin.Forms.Application.Current?.Properties.ContainsKey("GroupOpen") == true && (string)Xamarin.Forms.Application.Current.Properties["GroupOpen"].ToString() != groupID)
             {
                
                 SendNotification(messageBody, groupID);

@@ -284,10 +284,9 @@ namespace GroupDiscount.Droid
                         }
                         else
                         {
-                            // Reads UserID from Application.Current.Properties before
-                            // LoadApplication has run, so this path depends on Application.Current
-                            // already being set and on a stored UserID.
-                            ObservableCollection<Attraction> thisAttraction = await backendManager.getAttraction("Attraction", Application.Current.Properties["UserID"].ToString(), group[0].Attraction.AttractionID.ToString());
+                            // LoadApplication has not run yet: on a cold start there is no
+                            // Application.Current, and the user id is sent empty.
+                            ObservableCollection<Attraction> thisAttraction = await backendManager.getAttraction("Attraction", Application.Current?.Properties["UserID"].ToString() ?? "", group[0].Attraction.AttractionID.ToString());
                             await database.SaveAttractionImageAsync(new AttractionImages() { attractionID = group[0].Attraction.AttractionID, image = thisAttraction[0].Image });
                             group[0].Attraction.Image = thisAttraction[0].Image;
                         }

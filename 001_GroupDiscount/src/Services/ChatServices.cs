@@ -21,6 +21,7 @@ namespace GroupDiscount.Services
         private readonly HubConnection _connection;
         private readonly IHubProxy _proxy;
         private BackendManager manager = BackendManager.DefaultManager;
+        private bool subscribed;
 
         public ChatServices()
         {
@@ -118,9 +119,10 @@ namespace GroupDiscount.Services
                         await JoinGroup(groupList[i].GroupID);
                     }
 
-                    // Subscribes only after a fresh Start, so every Connect that starts the
-                    // connection adds one more GetMessage handler. OnMessageReceived.Invoke throws
+                    // Subscribes once, after the first fresh Start, so a later Connect adds no
+                    // second GetMessage handler. OnMessageReceived.Invoke throws
                     // if no one has subscribed.
+                    if (!subscribed)
                     _proxy.On<string, string, string, string>("GetMessage",
                         (name, message, userID, groupID) =>
                         {
@@ -133,6 +135,7 @@ namespace GroupDiscount.Services
                                     groupID = groupID
                                 });
                         }); //Assosiate GetMessage Method
+                    subscribed = true;
                 }
                 else
                 {

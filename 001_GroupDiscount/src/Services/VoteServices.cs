@@ -17,6 +17,7 @@ namespace GroupDiscount.Services
         private readonly HubConnection _connection;
         private readonly IHubProxy _proxy;
         BackendManager manager = BackendManager.DefaultManager;
+        bool subscribed;
 
         public VoteServices()
         {
@@ -107,6 +108,8 @@ namespace GroupDiscount.Services
                         await JoinGroup(groupList[i].GroupID);
                     }
 
+                    if (!subscribed)
+                    {
                     // The date arrives as a string and Convert.ToDateTime parses it with the
                     // current culture. A format error thrown inside this handler falls outside
                     // Connect's try block.
@@ -124,7 +127,7 @@ namespace GroupDiscount.Services
                         });
 
                     // yes and no stay strings, and voteResult must parse as an int or int.Parse
-                    // throws. Each fresh Start registers these handlers again.
+                    // throws. Registered once, on the first fresh Start.
                     _proxy.On<string, string, string, string, string>("GetResult",
                         (groupid, proposedDateTime, yes, no, voteResult) =>
                         {
@@ -138,6 +141,8 @@ namespace GroupDiscount.Services
                                     voteResult = int.Parse(voteResult)
                                 });
                         });
+                    }
+                    subscribed = true;
                 }
                 else
                 {

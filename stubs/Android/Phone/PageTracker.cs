@@ -50,6 +50,7 @@ namespace GroupDiscount.Stubs
 
         internal static void Update()
         {
+            if (!MainLoop.IsMainThread) { MainLoop.Post(Update); return; } // e.g. MainPage set from a worker thread
             if (updating) { again = true; return; }
             updating = true;
             try

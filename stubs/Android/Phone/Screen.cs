@@ -200,7 +200,7 @@ namespace GroupDiscount.Stubs
 
         static Node Find(string key, Func<Node, bool> filter)
         {
-            var nodes = Walk().Where(filter).ToList();
+            var nodes = Walk().Where(filter).OrderBy(n => n.E is VisualElement v && !v.IsEnabled).ToList(); // enabled first
             bool Same(string s) => string.Equals(s?.Trim(), key.Trim(), StringComparison.OrdinalIgnoreCase);
             return nodes.FirstOrDefault(n => n.Name == key) ?? nodes.FirstOrDefault(n => Same(n.Text) || Same(n.Alt))
                 ?? nodes.FirstOrDefault(n => n.Text?.Contains(key, StringComparison.OrdinalIgnoreCase) == true || n.Alt?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)
@@ -229,7 +229,10 @@ namespace GroupDiscount.Stubs
             return text.ToString();
         }
 
-        static List<Node> Walk()
+        // Looks at the views on the main thread, as the phone draws them.
+        static List<Node> Walk() => MainLoop.IsMainThread ? WalkNow() : MainLoop.Run(() => Task.FromResult(WalkNow()));
+
+        static List<Node> WalkNow()
         {
             var nodes = new List<Node>();
             var chain = PageTracker.Chain();
