@@ -118,8 +118,8 @@ namespace GroupDiscount.Droid
             }
             catch (Exception ex)
             {
-                // Errors are swallowed; the caller gets the user from the last successful
-                // assignment, which may be null or a user from an earlier login.
+                // Errors are swallowed; the caller gets null, never a user from an earlier login.
+                user = null;
                 message = ex.Message;
             }
             return user;

@@ -85,6 +85,22 @@ namespace GroupDiscount.Tests
             Assert.Null(Saved("AccessToken"));
         }
 
+        [Fact]
+        public void Cancelled_Google_sign_in_after_logout_does_not_sign_the_last_user_in_again()
+        {
+            TestPhone.Launch();
+            TestPhone.SignIn("alice");
+            Screen.Tab("Profile");
+            Screen.Tap("logoutButton");
+            Assert.True(TestPhone.WaitFor(() => TestPhone.Page is Login && ButtonsShown), Screen.Show());
+
+            SignInWith("google", null);
+            Screen.RunUntilIdle();
+
+            Assert.False(TestPhone.OnTabs, Screen.Show());
+            Assert.True(ButtonsShown, Screen.Show());
+        }
+
         [Theory, InlineData(false), InlineData(true)]
         public void Returning_user_gets_the_tabs_with_a_fresh_token_when_it_expired(bool expired)
         {

@@ -200,7 +200,7 @@ namespace GroupDiscount.Stubs
 
         static Node Find(string key, Func<Node, bool> filter)
         {
-            var nodes = Walk().Where(filter).OrderBy(n => n.E is VisualElement v && !v.IsEnabled).ToList(); // enabled first
+            var nodes = Walk().Where(filter).Reverse().OrderBy(n => n.E is VisualElement v && !v.IsEnabled).ToList(); // topmost enabled first
             bool Same(string s) => string.Equals(s?.Trim(), key.Trim(), StringComparison.OrdinalIgnoreCase);
             return nodes.FirstOrDefault(n => n.Name == key) ?? nodes.FirstOrDefault(n => Same(n.Text) || Same(n.Alt))
                 ?? nodes.FirstOrDefault(n => n.Text?.Contains(key, StringComparison.OrdinalIgnoreCase) == true || n.Alt?.Contains(key, StringComparison.OrdinalIgnoreCase) == true)

@@ -45,8 +45,15 @@ namespace GroupDiscount.Tests
         /// <summary>Brings the phone and the backend back to their first state.</summary>
         public static void Reset()
         {
+            // The app's static services outlive a test in this process, not on a phone: stop them and drop the
+            // handlers of the previous test's pages, as a new process would.
             foreach (var service in new object[] { ChatServices.DefaultChatService, VoteServices.DefaultChatService })
+            {
                 ((HubConnection)service.GetType().GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service)).Stop();
+                foreach (var field in service.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+                    if (typeof(Delegate).IsAssignableFrom(field.FieldType))
+                        field.SetValue(service, null);
+            }
             BackendHost.Reset();
             BackendHost.TokenLifetime = TimeSpan.FromHours(1);
             DeviceState.Reset();
@@ -57,6 +64,7 @@ namespace GroupDiscount.Tests
             typeof(App).GetField("database", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             BackendManager.DefaultManager.CurrentClient.CurrentUser = null;
             BackendManager.DefaultManager.tabbedPage = null;
+            Application.Current = null;
         }
 
         public static bool WaitFor(Func<bool> condition, int ms = 15000) => Screen.WaitFor(condition, ms);
