@@ -12,11 +12,11 @@ namespace GroupDiscount.Droid
     {
         public void SendEmail(string userID, string username, string groupID)
         {
-            // Intent.ActionSend with type "message/rfc822"; the stand-in Intent has no action or type yet.
-            var email = new Intent();
-            email.PutExtra("android.intent.extra.EMAIL", "support@valletia.example");
-            email.PutExtra("android.intent.extra.SUBJECT", "Report of user " + username);
-            email.PutExtra("android.intent.extra.TEXT", "I would like to report the user " + username + " (" + userID + ") in group " + groupID + " for unacceptable behaviour.");
+            var email = new Intent(Intent.ActionSend);
+            email.PutExtra(Intent.ExtraEmail, new[] { "support@valletia.example" });
+            email.PutExtra(Intent.ExtraSubject, "Report of user " + username);
+            email.PutExtra(Intent.ExtraText, "I would like to report the user " + username + " (" + userID + ") in group " + groupID + " for unacceptable behaviour.");
+            email.SetType("message/rfc822");
             CrossCurrentActivity.Current.Activity.StartActivity(email);
         }
     }

@@ -269,9 +269,10 @@ namespace GroupDiscount.Tests
             Screen.Tap("Report");
 
             var email = Assert.Single(Phone.StartedActivities);
-            Assert.Equal("support@valletia.example", email.Extras.GetString("android.intent.extra.EMAIL"));
-            Assert.Contains("Bob", email.Extras.GetString("android.intent.extra.SUBJECT"));
-            string text = email.Extras.GetString("android.intent.extra.TEXT");
+            Assert.Equal(Android.Content.Intent.ActionSend, email.Action);
+            Assert.Equal(new[] { "support@valletia.example" }, email.Extras.GetStringArray(Android.Content.Intent.ExtraEmail));
+            Assert.Contains("Bob", email.Extras.GetString(Android.Content.Intent.ExtraSubject));
+            string text = email.Extras.GetString(Android.Content.Intent.ExtraText);
             Assert.Contains("Bob (google|bob)", text);
             Assert.Contains("group " + chat.groupID, text);
         }

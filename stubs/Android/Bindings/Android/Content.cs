@@ -28,11 +28,20 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionSend = "android.intent.action.SEND";
+        public const string ExtraEmail = "android.intent.extra.EMAIL";
+        public const string ExtraSubject = "android.intent.extra.SUBJECT";
+        public const string ExtraText = "android.intent.extra.TEXT";
+
         public Intent() { }
-        public Intent(Context packageContext, Type type) { Component = type; }
+        public Intent(string action) { Action = action; }
+        public Intent(Context packageContext, System.Type type) { Component = type; }
+
+        public string Action { get; }
+        public string Type { get; private set; }
 
         /// <summary>The activity class the intent is addressed to.</summary>
-        public Type Component { get; }
+        public System.Type Component { get; }
         public ActivityFlags Flags { get; private set; }
         /// <summary>The extras, or null when none were put.</summary>
         public Bundle Extras { get; private set; }
@@ -46,6 +55,18 @@ namespace Android.Content
         public Intent PutExtra(string name, string value)
         {
             (Extras ??= new Bundle()).PutString(name, value);
+            return this;
+        }
+
+        public Intent PutExtra(string name, string[] value)
+        {
+            (Extras ??= new Bundle()).PutStringArray(name, value);
+            return this;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
             return this;
         }
     }

@@ -10,6 +10,10 @@ namespace Android.OS
         public void PutString(string key, string value) => values[key] = value;
 
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
+
+        public void PutStringArray(string key, string[] value) => values[key] = value;
+
+        public string[] GetStringArray(string key) => values.TryGetValue(key, out var v) ? v as string[] : null;
     }
 
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29 }
