@@ -19,9 +19,10 @@ namespace GroupDiscount.Droid
         {
             Log.Debug(TAG, "From: " + message.From);
 
-            // A push without message or groupid reads as empty.
-            string messageBody = message.Data.ContainsKey("message") ? message.Data["message"] : null;
-            string groupID = message.Data.ContainsKey("groupid") ? message.Data["groupid"] : null;
+            // The data indexer has no default, so a push without message or groupid fails before
+            // the empty-body check.
+            string messageBody = message.Data["message"];
+            string groupID = message.Data["groupid"];
             
             if (string.IsNullOrWhiteSpace(messageBody))
                 return;

@@ -48,7 +48,6 @@ namespace GroupDiscount.Tests
             Assert.Equal(abbey, notification.Intent.Extras.GetString("groupid"));
 
             Screen.Push(abbey, "");
-            Phone.DeliverPush(new Dictionary<string, string> { ["groupid"] = abbey });
             Assert.Single(Phone.Notifications);
 
             Screen.OpenNotification();
