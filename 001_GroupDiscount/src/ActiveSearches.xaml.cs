@@ -187,6 +187,9 @@ namespace GroupDiscount {
             this.StartDate.DateSelected += ((object sender, Xamarin.Forms.DateChangedEventArgs e) => {
                 // After a start date is chosen, the end date must fall between the next day and 14
                 // days after the start.
+                // A start moved back lowers the minimum first, so it never lies above the new maximum.
+                if (e.NewDate < e.OldDate)
+                    this.EndDate.MinimumDate = e.NewDate.AddDays(1);
                 this.EndDate.MaximumDate = e.NewDate.AddDays(14);
                 this.EndDate.MinimumDate = e.NewDate.AddDays(1);
             });

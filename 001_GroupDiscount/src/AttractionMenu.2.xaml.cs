@@ -129,6 +129,9 @@ namespace GroupDiscount
             // start, so the range is never empty.
             StartDate.DateSelected += (object sender, DateChangedEventArgs e) =>
             {
+                // A start moved back lowers the minimum first, so it never lies above the new maximum.
+                if (e.NewDate < e.OldDate)
+                    EndDate.MinimumDate = e.NewDate.AddDays(1);
                 EndDate.MaximumDate = e.NewDate.AddDays(14);
                 EndDate.MinimumDate = e.NewDate.AddDays(1);
             } ;

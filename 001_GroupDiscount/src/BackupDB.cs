@@ -177,22 +177,25 @@ namespace GroupDiscount {
                         }
                     }
                     if (isClosed) {
-                        // Chat, attraction, saved group and members go first; the interest rows
-                        // themselves are removed last.
+                        // Chat, saved group and members go first, then this group's interest row;
+                        // the attraction goes last, and only when no row that stays uses it.
                         await database.Table<ChatMessage>().Where(i => i.groupID == groupToCompare).DeleteAsync();
-                        await database.Table<Attraction>().Where(i => i.AttractionID == attractionToCompare).DeleteAsync();
-                        // GroupToSave keys groups by int while the other tables use strings, so
-                        // the ID is parsed here and throws if it is not numeric.
-                        int groupNumber = int.Parse(groupToCompare);
-                        await database.Table<GroupToSave>().Where(i => i.groupID == groupNumber).DeleteAsync();
+                        // A search that never matched has no saved group. GroupToSave keys groups
+                        // by int while the other tables use strings, so the ID is parsed here and
+                        // throws if it is not numeric.
+                        if (groupToCompare != null) {
+                            int groupNumber = int.Parse(groupToCompare);
+                            await database.Table<GroupToSave>().Where(i => i.groupID == groupNumber).DeleteAsync();
+                        }
                         foreach (GroupMemberToSave member in allMembers) {
                             if (member.groupIDandUserID.Substring(0, member.groupIDandUserID.IndexOf(",")) == groupToCompare) {
                                 await database.Table<GroupMemberToSave>().Where(i => i.groupIDandUserID == member.groupIDandUserID).DeleteAsync();
                             }
                         }
-                        // Removes every interest row whose EndDate is past, not only this group's,
-                        // including ended groups still kept open by a member.
-                        await database.Table<UserAttractionInterestWithoutAttraction>().Where(i => i.EndDate < DateTime.Today).DeleteAsync();
+                        await database.Table<UserAttractionInterestWithoutAttraction>().Where(i => i.GroupID == groupToCompare && i.EndDate < DateTime.Today).DeleteAsync();
+                        if (await database.Table<UserAttractionInterestWithoutAttraction>().Where(i => i.AttractionID == attractionToCompare).CountAsync() == 0) {
+                            await database.Table<Attraction>().Where(i => i.AttractionID == attractionToCompare).DeleteAsync();
+                        }
                     }
                     else {
                         // Kept because at least one member's booking is still running.

@@ -200,6 +200,20 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void Moving_the_start_date_back_keeps_the_end_date_1_to_14_days_after_it()
+        {
+            OpenTab();
+            Screen.Tap("Tower of London");
+            Screen.Tap("RegisterButton");
+
+            Screen.SetDate("StartDate", DateTime.Today.AddDays(40));
+            Screen.SetDate("StartDate", DateTime.Today.AddDays(3));
+
+            var end = TestPhone.Find<DatePicker>("EndDate");
+            Assert.Equal((DateTime.Today.AddDays(4), DateTime.Today.AddDays(17)), (end.MinimumDate, end.MaximumDate));
+        }
+
+        [Fact]
         public void Offline_shows_the_message_and_disables_filters_search_and_register_until_back_online()
         {
             TestPhone.Launch();

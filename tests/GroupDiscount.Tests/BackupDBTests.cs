@@ -42,6 +42,24 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public async Task GetGroupsAsync_purges_only_the_ended_group_and_keeps_what_stays_in_use()
+        {
+            var db = NewDatabase();
+            await AddGroup(db, "1", 10, DateTime.Today.AddDays(2), DateTime.Today.AddDays(2));
+            await AddGroup(db, "3", 10, DateTime.Today.AddDays(-2), DateTime.Today.AddDays(-2));   // ended; its attraction is group 1's
+            await AddGroup(db, "2", 20, DateTime.Today.AddDays(-2), DateTime.Today.AddDays(1));    // ended, kept by a running booking
+            await db.SaveGroupAsync(new UserAttractionInterestWithoutAttraction { AttractionID = 30, UserID = "u1", StartDate = DateTime.Today.AddDays(-3), EndDate = DateTime.Today.AddDays(-1) });
+            await db.SaveAttractionAsync(new Attraction { AttractionID = 30, Name = "A30" });   // an ended search that never matched
+
+            Assert.Equal(new[] { "1", "2" }, (await db.GetGroupsAsync()).Select(g => g.GroupID).OrderBy(g => g));
+            Assert.Equal(new[] { "1", "2" }, (await db.GetGroupsAsync()).Select(g => g.GroupID).OrderBy(g => g));
+            Assert.Single(await db.GetAttractionAsync(10));
+            Assert.Single(await db.GetAttractionAsync(20));
+            Assert.Empty(await db.GetAttractionAsync(30));
+            Assert.Null(await db.GetGroup(3));
+        }
+
+        [Fact]
         public async Task Save_methods_insert_then_update()
         {
             var db = NewDatabase();

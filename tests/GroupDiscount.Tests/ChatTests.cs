@@ -261,6 +261,21 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void A_proposal_already_past_shows_its_expiry_and_not_its_question()
+        {
+            var chat = Open();
+            using var bob = new Member("google|bob", chat.groupID);
+
+            Run(bob.Vote.Invoke("SendProposal", "Bob", bob.UserID, Utc(DateTime.Now.AddMinutes(-1)), chat.groupID));
+
+            Assert.True(TestPhone.WaitFor(() => bob.Has("result 0/0: 2") && Box.Contains("Vote expired!")), Screen.Show());
+            Screen.RunUntilIdle();
+            Assert.Contains("Vote expired!", Box);
+            Assert.DoesNotContain("has initiated a vote", Box);
+            Assert.Contains("VotingStatus \"No date or time agreed yet.\"", Screen.Show());
+        }
+
+        [Fact]
         public void Reporting_a_member_sends_the_report_email_with_the_member_and_group()
         {
             var chat = Open();

@@ -85,6 +85,26 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void A_search_registered_on_the_Attractions_tab_shows_when_the_Groups_tab_is_shown()
+        {
+            SignInWith(() => { }, 0);
+            Screen.Tab("Attractions");
+            Assert.True(TestPhone.WaitFor(() => Screen.Show().Contains("Tower of London")), Screen.Show());
+            Screen.Tap("Tower of London");
+            Screen.Tap("RegisterButton");
+            Screen.SetDate("StartDate", D(3, 3));
+            Screen.SetDate("EndDate", D(3, 5));
+            Screen.Pick("NumberOfPeople", "2");
+            Screen.Tap("ConfirmButton");
+            Assert.True(TestPhone.WaitFor(() => BackendHost.Store.Interests.Count == 1), Screen.Show());
+
+            Screen.Tab("Groups");
+
+            Assert.True(TestPhone.WaitFor(() => Cards.Count == 1), Screen.Show());
+            Assert.Contains("Tower of London | 3rd March to 5th March | 50%", Screen.Show());
+        }
+
+        [Fact]
         public void List_comes_from_the_cache_offline_or_when_the_server_fails_part_way()
         {
             SignInWith(() => Search("google|alice", Tower, 2, D(3, 3), D(3, 5)), 1);

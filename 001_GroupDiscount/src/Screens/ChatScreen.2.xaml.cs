@@ -214,6 +214,9 @@ namespace GroupDiscount.Screens
                 // is also added again on every call.
                 StartDate.DateSelected += (object sender, DateChangedEventArgs e) =>
                 {
+                    // A start moved back lowers the minimum first, so it never lies above the new maximum.
+                    if (e.NewDate < e.OldDate)
+                        EndDate.MinimumDate = e.NewDate.AddDays(1);
                     EndDate.MaximumDate = e.NewDate.AddDays(14);
                     EndDate.MinimumDate = e.NewDate.AddDays(1);
                 };

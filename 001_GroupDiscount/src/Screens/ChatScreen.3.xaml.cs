@@ -119,10 +119,6 @@ namespace GroupDiscount.Screens
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     group.ProposedDate = e.proposedDate;
-                    var newGroup = new GroupToSave() { groupID = group.GroupID, agreedDate = group.AgreedDate, proposedDate = group.ProposedDate };
-                    // The proposed date is saved as soon as the request arrives, keeping the
-                    // agreed date that was already there.
-                    await App.Database.SaveGroup(newGroup);
                     VotingStatus.Text = "Voting in progress....";
                     if (e.proposedDate.ToLocalTime().TimeOfDay.Minutes > 9)
                     {
@@ -150,7 +146,10 @@ namespace GroupDiscount.Screens
                     VoteBox.FadeTo(1, 200);
                     VoteBoxShadow.FadeTo(0.5, 200);
 
-
+                    // The proposed date is saved once the question is drawn, keeping the agreed
+                    // date that was already there; a result that arrives meanwhile is drawn over it.
+                    var newGroup = new GroupToSave() { groupID = group.GroupID, agreedDate = group.AgreedDate, proposedDate = group.ProposedDate };
+                    await App.Database.SaveGroup(newGroup);
                 });
             }       
         }

@@ -40,9 +40,12 @@ namespace GroupDiscount.Screens
 
         private async void GDTabbedPage_CurrentPageChanged(object sender, EventArgs e)
         {
-            // The Attractions tab loads its tiles on its first show (later shows reload in its OnAppearing).
+            // The Attractions tab loads its tiles on its first show (later shows reload in its OnAppearing);
+            // the Groups tab loads its list on every show, the first one included.
             if (CurrentPage is AttractionMenu)
                 await (CurrentPage as AttractionMenu).addTokens();
+            else if (CurrentPage is ActiveSearches)
+                (CurrentPage as ActiveSearches).addTokens();
             // Reconnection needs full Internet access and a successful token refresh; otherwise
             // the chat and voting services are left untouched.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -82,15 +85,14 @@ namespace GroupDiscount.Screens
                         CurrentPage = Children[0];
                         await (CurrentPage as AttractionMenu).NavigateToNotificationAttractionPage(notificationAttraction);
                     }
+                    // Showing the Groups tab loads it (GDTabbedPage_CurrentPageChanged).
                     else if (notificationGroup != null)
                     {
                         CurrentPage = Children[1];
-                        (CurrentPage as ActiveSearches).addTokens();
                     }
                     else
                     {
                         CurrentPage = Children[1];
-                        (CurrentPage as ActiveSearches).addTokens();
                     }
                     return;
                 }
