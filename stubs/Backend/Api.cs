@@ -23,6 +23,11 @@ namespace GroupDiscount.Backend
         {
             app.Use(async (ctx, next) =>
             {
+                await next();
+                if (!HttpMethods.IsGet(ctx.Request.Method)) BackendHost.Save();   // anything but a read may change the store
+            });
+            app.Use(async (ctx, next) =>
+            {
                 var path = ctx.Request.Path.Value ?? "";
                 if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) || path.StartsWith("/push/", StringComparison.OrdinalIgnoreCase))
                 {
@@ -190,7 +195,6 @@ namespace GroupDiscount.Backend
             }
             if (ctx.Items["user"] as string != id) return Results.StatusCode(403);
             var name = Get(q, "name");
-            if (string.IsNullOrWhiteSpace(name)) return Bad("name is empty");
             if (ctx.Request.Method == "POST")
             {
                 if (u != null) return Results.Conflict();
@@ -258,7 +262,6 @@ namespace GroupDiscount.Backend
                 int people = Int(q, "numberOfPeople");
                 DateTime from = Day(q, "startDate"), to = Day(q, "endDate");
                 if (people < 1 || to < from) return Bad("bad party size or dates");
-                if (s.Interests.Any(i => i.UserID == user && i.AttractionID == attraction.AttractionID && i.StartDate == from && i.EndDate == to)) return Results.Conflict();
                 var added = s.AddInterest(user, attraction.AttractionID, people, from, to);
                 s.TryMatch(added);
                 return Ok(InterestView(s, added));

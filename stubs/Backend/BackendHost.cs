@@ -1,5 +1,6 @@
 // Stand-in for the app's backend service host (App Service authentication and its JWTs included):
-// starts the routes of Api and Hubs on 127.0.0.1, in-process for tests or from Program.Main.
+// starts the routes of Api and Hubs on 127.0.0.1, in-process for tests or from Program.Main, which may give it
+// a data folder that keeps the store and the token signing key between runs.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -11,14 +12,19 @@ namespace GroupDiscount.Backend
     public static class BackendHost
     {
         static WebApplication app;
-        static readonly byte[] secret = RandomNumberGenerator.GetBytes(32);
+        static byte[] secret = RandomNumberGenerator.GetBytes(32);
         public static Store Store { get; private set; } = Store.Load();
+        /// <summary>Where the store and the token key are kept between runs (Program's --data); null: the seed
+        /// data, in memory only.</summary>
+        public static string DataFolder { get; set; }
+        static string StoreFile => Path.Combine(DataFolder, "store.json");
         public static TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
 
         /// <summary>Starts the server (port 0 = a free one) and returns its real base URL.</summary>
         public static string Start(string url = "http://127.0.0.1:0")
         {
             if (app != null) return Url;
+            if (DataFolder != null) Open();
             var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.UseUrls(url);
@@ -34,8 +40,32 @@ namespace GroupDiscount.Backend
 
         internal static void WaitForShutdown() => app.WaitForShutdown();
 
+        // Takes the token key and the store an earlier run kept (the first run keeps its new key), and restarts
+        // the expiry of the proposals still open.
+        static void Open()
+        {
+            Directory.CreateDirectory(DataFolder);
+            var keyFile = Path.Combine(DataFolder, "token.key");
+            if (File.Exists(keyFile)) secret = File.ReadAllBytes(keyFile);
+            else File.WriteAllBytes(keyFile, secret);
+            if (File.Exists(StoreFile)) Store = Store.Read(StoreFile);
+            foreach (var g in Store.Groups.Where(g => g.ProposalText != null)) Hubs.Watch(Store, g);
+        }
+
+        /// <summary>Keeps the store in the data folder, when there is one (after each change and at the stop).</summary>
+        public static void Save()
+        {
+            if (DataFolder == null) return;
+            lock (Store)
+            {
+                File.WriteAllBytes(StoreFile + ".new", JsonSerializer.SerializeToUtf8Bytes(Store, Store.FileJson));
+                File.Move(StoreFile + ".new", StoreFile, overwrite: true);
+            }
+        }
+
         public static void Stop()
         {
+            Save();
             if (app == null) return;
             app.StopAsync().GetAwaiter().GetResult();
             app.DisposeAsync().AsTask().GetAwaiter().GetResult();
@@ -87,6 +117,7 @@ namespace GroupDiscount.Backend
             for (int i = 0; i < args.Length; i++)
                 if (args[i].StartsWith("--urls=")) url = args[i].Substring(7);
                 else if (args[i] == "--urls" && i + 1 < args.Length) url = args[++i];
+                else if (args[i] == "--data" && i + 1 < args.Length) BackendHost.DataFolder = args[++i];
             Console.WriteLine("Backend listening on " + BackendHost.Start(url));
             BackendHost.WaitForShutdown();   // Ctrl+C or SIGTERM
             BackendHost.Stop();

@@ -158,7 +158,7 @@ namespace GroupDiscount.Backend
                             Me(a[0]);
                             var g = G(a[2]);
                             var member = s.Members(g).FirstOrDefault(i => i.UserID == a[0]) ?? throw new ArgumentException("not a member");
-                            if (g.ProposalText == null) throw new ArgumentException("no vote in progress");
+                            if (g.ProposalText == null) break;   // no vote in progress (it ended): ignored
                             (member.Voted, member.Vote) = (true, a[1] == "1" || a[1]?.ToLowerInvariant() == "true");
                             CheckVote(s, g);
                             break;
@@ -181,7 +181,14 @@ namespace GroupDiscount.Backend
             g.Expiry?.Dispose();
             foreach (var m in s.Members(g)) m.Voted = m.Vote = false;
             (g.ProposedDate, g.ProposalText) = (date, text);
-            int no = ++g.ProposalNo;
+            ++g.ProposalNo;
+            Watch(s, g);
+        }
+
+        /// <summary>Starts the timer that ends the group's open proposal when its date passes.</summary>
+        public static void Watch(Store s, Group g)
+        {
+            int no = g.ProposalNo;
             g.Expiry = new Timer(_ => Expire(s, g, no));
             Arm(g);
         }
@@ -200,6 +207,7 @@ namespace GroupDiscount.Backend
                 if (DateTime.UtcNow < g.ProposedDate) { Arm(g); return; }
                 var m = s.Members(g);
                 Result(g, m.Count(i => i.Voted && i.Vote), m.Count(i => i.Voted && !i.Vote), 2);
+                BackendHost.Save();
             }
         }
 
@@ -209,13 +217,13 @@ namespace GroupDiscount.Backend
             var m = s.Members(g);
             if (g.ProposalText == null || m.Count == 0 || m.Any(i => !i.Voted)) return;
             int yes = m.Count(i => i.Vote), no = m.Count - yes;
-            if (no == 0) g.AgreedDate = g.ProposedDate;
             Result(g, yes, no, no == 0 ? 1 : 0);
         }
 
         static void Result(Group g, int yes, int no, int result)
         {
             var text = g.ProposalText;
+            g.AgreedDate = result == 1 ? g.ProposedDate : default;   // as the app shows it: none after a failed or expired vote
             g.Expiry?.Dispose();
             (g.ProposedDate, g.ProposalText, g.Expiry) = (default, null, null);
             Broadcast("VoteHub", g.GroupID.ToString(), "GetResult", g.GroupID.ToString(), text, yes.ToString(), no.ToString(), result.ToString());

@@ -67,7 +67,7 @@ namespace GroupDiscount.Backend
         public DateTime ProposedDate, AgreedDate;   // UTC; default = none
         public string ProposalText;                 // the date string as the proposer sent it
         public int ProposalNo;
-        public Timer Expiry;
+        [JsonIgnore] public Timer Expiry;
     }
 
     public class Store
@@ -82,7 +82,11 @@ namespace GroupDiscount.Backend
         public List<Group> Groups = new();
         public Dictionary<string, JsonObject> Installations = new();
         public Dictionary<string, List<JsonObject>> Tables = new(StringComparer.OrdinalIgnoreCase);
-        int nextSeq = 1, nextGroup = 1;
+        [JsonInclude] int nextSeq = 1, nextGroup = 1;
+
+        /// <summary>How the store is kept in the data folder: every field, into the tables as they are made.</summary>
+        public static readonly JsonSerializerOptions FileJson = new() { IncludeFields = true, PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate };
+        public static Store Read(string file) => JsonSerializer.Deserialize<Store>(File.ReadAllBytes(file), FileJson);
 
         public static Store Load()
         {
