@@ -1,8 +1,10 @@
 // The phone's own state (no Android API stands behind it): the accounts signed in on the device, what
 // the app sent out (notifications, started activities, opened URIs, shown ads), and the Firebase side of
-// the phone: delivering a push message and issuing a new registration token to the app's services.
+// the phone: delivering a push message and issuing a registration token (kept with the app's files) to the
+// app's services.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.App;
@@ -32,9 +34,20 @@ namespace GroupDiscount.Stubs
             service.OnMessageReceived(new RemoteMessage("fcm", new Dictionary<string, string>(data), notification));
         }
 
-        /// <summary>Firebase issues a new registration token: the app's instance id service is told.</summary>
+        static string TokenFile => Path.Combine(Screen.AppFolder, "firebase-token");
+
+        /// <summary>Firebase starting with the app: the first start on this phone issues a token, as Firebase does
+        /// after an install; later starts reuse the kept one.</summary>
+        internal static void StartFirebase()
+        {
+            if (File.Exists(TokenFile)) FirebaseInstanceId.Instance.Token = File.ReadAllText(TokenFile);
+            else RefreshPushToken(Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>Firebase issues a new registration token: it is kept, and the app's instance id service is told.</summary>
         public static void RefreshPushToken(string token)
         {
+            File.WriteAllText(TokenFile, token);
             FirebaseInstanceId.Instance.Token = token;
             ((FirebaseInstanceIdService)CreateService(typeof(FirebaseInstanceIdService))).OnTokenRefresh();
         }

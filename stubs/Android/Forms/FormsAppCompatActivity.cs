@@ -1,6 +1,6 @@
 // Stands in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity (loads the app and shows its MainPage,
-// sends the app to sleep on pause and back on resume), the renderer base classes the app's custom renderers
-// derive from, and Xamarin.Forms.ExportRendererAttribute that names them.
+// on pause hides its pages and sends the app to sleep, on resume wakes it and shows them again), the renderer
+// base classes the app's custom renderers derive from, and Xamarin.Forms.ExportRendererAttribute that names them.
 using System;
 using System.ComponentModel;
 using Android.Content;
@@ -39,13 +39,18 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnPause();
             paused = true;
+            PageTracker.Pause(true);
             application?.SendSleep();
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            if (paused) application?.SendResume();
+            if (paused)
+            {
+                application?.SendResume();
+                PageTracker.Pause(false);
+            }
             paused = false;
         }
     }

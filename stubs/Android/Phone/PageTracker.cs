@@ -16,11 +16,12 @@ namespace GroupDiscount.Stubs
         static readonly HashSet<Page> hooked = new HashSet<Page>();
         static readonly ConditionalWeakTable<Element, IVisualElementRenderer> renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
         static List<ExportRendererAttribute> exports;
-        static bool updating, again;
+        static bool updating, again, paused;
 
         internal static void Start(Application app)
         {
             shown = new List<Page>();
+            paused = false;
             hooked.Clear();
             exports = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
                 .SelectMany(a => a.GetCustomAttributes(typeof(ExportRendererAttribute), false).Cast<ExportRendererAttribute>()).ToList();
@@ -48,6 +49,14 @@ namespace GroupDiscount.Stubs
             return chain;
         }
 
+        /// <summary>The activity pauses or resumes: as Forms on Android does by default (SendDisappearingEventOnPause,
+        /// SendAppearingEventOnResume), the pages on screen disappear, and appear again on resume.</summary>
+        internal static void Pause(bool pause)
+        {
+            paused = pause;
+            Update();
+        }
+
         internal static void Update()
         {
             if (!MainLoop.IsMainThread) { MainLoop.Post(Update); return; } // e.g. MainPage set from a worker thread
@@ -59,7 +68,7 @@ namespace GroupDiscount.Stubs
                 {
                     again = false;
                     var old = shown;
-                    shown = Chain();
+                    shown = paused ? new List<Page>() : Chain();
                     foreach (var page in old.Where(p => !shown.Contains(p))) page.SendDisappearing();
                     foreach (var page in shown.Where(p => !old.Contains(p)))
                     {

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Android.App;
 using Xamarin.Forms;
@@ -43,6 +44,7 @@ namespace GroupDiscount.Stubs
                 if (groupId != null) Activity.Intent.PutExtra("groupid", groupId);
                 Activity.PerformCreate(null);
                 Activity.PerformResume();
+                Phone.StartFirebase();
             });
             MainLoop.RunUntilIdle();
             return Activity;
@@ -68,9 +70,12 @@ namespace GroupDiscount.Stubs
             MainLoop.RunUntilIdle();
         }
 
+        /// <summary>Taps what is named or reads so; "row N: X" taps X in row N of a list (the screen's "- row N:").</summary>
         public static void Tap(string nameOrText)
         {
-            var node = Find(nameOrText, n => true);
+            var inRow = Regex.Match(nameOrText, @"^row (\d+): *(.+)$");
+            var node = inRow.Success ? Find(inRow.Groups[2].Value, n => n.List != null && n.Row == int.Parse(inRow.Groups[1].Value))
+                : Find(nameOrText, n => true);
             Touch(() =>
             {
                 if (node.E is ToolbarItem item) { ((IMenuItemController)item).Activate(); return; }
@@ -114,6 +119,12 @@ namespace GroupDiscount.Stubs
         {
             var picker = (DatePicker)Find(name, n => n.E is DatePicker).E;
             Touch(() => picker.Date = date.Date);
+        }
+
+        public static void SetTime(string name, TimeSpan time)
+        {
+            var picker = (TimePicker)Find(name, n => n.E is TimePicker).E;
+            Touch(() => picker.Time = time);
         }
 
         /// <summary>Taps a button of the open dialog (a prompt takes typed text as its answer).</summary>

@@ -14,6 +14,8 @@ namespace Android.OS
         public void PutStringArray(string key, string[] value) => values[key] = value;
 
         public string[] GetStringArray(string key) => values.TryGetValue(key, out var v) ? v as string[] : null;
+
+        public ICollection<string> KeySet() => values.Keys;
     }
 
     public enum BuildVersionCodes { Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29 }
