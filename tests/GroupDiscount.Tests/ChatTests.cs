@@ -276,6 +276,56 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void A_vote_of_another_group_of_the_user_stays_out_of_this_chat()
+        {
+            var chat = Open();
+            string abbey = Group(Abbey);
+            Screen.Tap("Arrow");   // reopening the chat joins the new group's rooms
+            Screen.Tap("SEA LIFE London Aquarium");
+            Assert.True(TestPhone.WaitFor(() => TestPhone.Page is ChatScreen c && c != chat && Messages.Count > 0), Screen.Show());
+            using var bob = new Member("google|bob", abbey);
+
+            Run(bob.Vote.Invoke("SendProposal", "Bob", bob.UserID, Utc(DateTime.Now.AddSeconds(2)), abbey));
+
+            Assert.True(TestPhone.WaitFor(() => bob.Has("result 0/0: 2")), Screen.Show());
+            Screen.RunUntilIdle();
+            Assert.Equal("", Box);
+            Assert.Contains("VotingStatus \"No date or time agreed yet.\"", Screen.Show());
+        }
+
+        [Fact]
+        public void Meeting_dates_just_after_midnight_show_the_local_day()
+        {
+            string zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");   // UTC+9: 00:05 there is the day before in UTC
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var chat = Open();
+                using var bob = new Member("google|bob", chat.groupID);
+                DateTime date = D(5).AddMinutes(5);
+                string question = $"Do you agree to meet on {date:dd/MM/yyyy} at 0:05 ?";
+
+                Run(bob.Vote.Invoke("SendProposal", "Bob", bob.UserID, Utc(date), chat.groupID));
+                Assert.True(TestPhone.WaitFor(() => Box.Contains(question)), Screen.Show());
+                Screen.Tap("Arrow");   // reopened before voting: the question comes from the saved proposal
+                Screen.Tap("SEA LIFE London Aquarium");
+                Assert.True(TestPhone.WaitFor(() => TestPhone.Page is ChatScreen c && c != chat && Box.Contains(question)), Screen.Show());
+                Screen.Tap("yesImage");
+                Run(bob.Vote.Invoke("SendVote", bob.UserID, 1, chat.groupID));
+                Assert.True(TestPhone.WaitFor(() => Box.Contains($"Consensus reached to meet on {date:dd/MM/yyyy} at 0:05!")), Screen.Show());
+                Screen.Tap("Arrow");   // reopened after the vote: the status comes from the agreed date
+                Screen.Tap("SEA LIFE London Aquarium");
+                Assert.True(TestPhone.WaitFor(() => Screen.Show().Contains($"VotingStatus \"Meeting on {date:dd/MM/yyyy} at 0:05!\"")), Screen.Show());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void Reporting_a_member_sends_the_report_email_with_the_member_and_group()
         {
             var chat = Open();

@@ -23,6 +23,8 @@ namespace GroupDiscount.Screens
     {
         private void VoteServices_OnResultReceived(object sender, VoteResult e)
         {
+            // The results of the user's other groups reach this screen too; only its own is shown.
+            if (e.groupID != groupID) return;
             Device.BeginInvokeOnMainThread(async () =>
             {
                 GroupToSave newGroup;
@@ -40,19 +42,18 @@ namespace GroupDiscount.Screens
                     VoteResultShadow.Text = "Vote Passed!";
                     // TimeOfDay.Minutes is an int with no padding, so minutes 0 to 9 get a literal
                     // "0" added. For example, 14:05 is shown as "14:05" and not "14:5". The hour
-                    // is never padded, so 9:30 is shown as "9:30". The date part uses the date of
-                    // proposedDate before conversion to local time, while the hour and minutes use
-                    // local time, so near midnight the two can refer to different days.
+                    // is never padded, so 9:30 is shown as "9:30". The date, hour and minutes all
+                    // come from the local time, so near midnight they name the same day.
                     if (e.proposedDate.ToLocalTime().TimeOfDay.Minutes > 9)
                     {
-                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
-                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
-                        VotingStatus.Text = "Meeting on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VotingStatus.Text = "Meeting on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
                     }
                     else {
-                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
-                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
-                        VotingStatus.Text = "Meeting on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VoteResult.Text = "Consensus reached to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        ResultShadowText.Text = "Consensus reached to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                        VotingStatus.Text = "Meeting on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + "!";
                     }
                         
                     
@@ -60,12 +61,13 @@ namespace GroupDiscount.Screens
                 else {
                     group.ProposedDate = new DateTime();
                     group.AgreedDate = new DateTime();
-                    // On a failed or expired vote, this cleared record is built but never saved,
-                    // so the stored group keeps whatever dates were saved last.
+                    // On a failed or expired vote, the cleared record is saved, so the stored
+                    // group loses the proposal and any agreed date.
                     newGroup = new GroupToSave();
                     newGroup.groupID = group.GroupID;
                     newGroup.agreedDate = group.AgreedDate;
                     newGroup.proposedDate = group.ProposedDate;
+                    await App.Database.SaveGroup(newGroup);
                     // Any voteResult other than 1 or 0 is treated as expired.
                     if (e.voteResult == 0)
                     {
@@ -113,8 +115,8 @@ namespace GroupDiscount.Screens
         private void VoteServices_OnVoteRequestReceived(object sender, Vote e)
         {
             // While hasAlreadyVoted is set, incoming vote requests are ignored entirely, including
-            // the date save and the dialog.
-            if (!hasAlreadyVoted)
+            // the date save and the dialog; so are those of the user's other groups.
+            if (!hasAlreadyVoted && e.groupID == groupID)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -122,12 +124,12 @@ namespace GroupDiscount.Screens
                     VotingStatus.Text = "Voting in progress....";
                     if (e.proposedDate.ToLocalTime().TimeOfDay.Minutes > 9)
                     {
-                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
-                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
                     }
                     else {
-                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
-                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        VoteText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                        ProposedVoteShadowText.Text = e.userName + " has initiated a vote. \n Do you agree to meet on " + e.proposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + e.proposedDate.ToLocalTime().Hour + ":0" + e.proposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
 
                     }
                     Vote.IsVisible = true;
@@ -568,7 +570,7 @@ namespace GroupDiscount.Screens
             options.FadeTo(0, 200);
             optionsShadow.FadeTo(0, 200);
             // The option work runs on a worker thread so that the blocking Thread.Sleep loop does
-            // not freeze the UI.
+            // not freeze the UI; the button's colour and fades are made on the main thread.
             await Task.Run(async () => { 
             switch (option.Index)
             {
@@ -583,6 +585,7 @@ namespace GroupDiscount.Screens
                     // overlapping one that is already running.
                     do {
                         if (touchProposeButton == false)
+                        await Device.InvokeOnMainThreadAsync(async () =>
                         {
 
                             callVoteButton.BackgroundColor = Color.FromHex("#4472c4");
@@ -594,7 +597,7 @@ namespace GroupDiscount.Screens
                             touchProposeButton1.Opacity = 1;
                             touchProposeButtonShadow.Opacity = 1;
                             touchProposeButton = false;
-                        }
+                        });
                         System.Threading.Thread.Sleep(200);
 
                     } while (underVote == true);

@@ -26,7 +26,7 @@ namespace GroupDiscount.Screens
                 };
 
                 // A 25-unit icon with a 10-unit margin on every side takes 45 units of the row's
-                // width.
+                // width; it shows the member's picture.
                 memberRow.Children.Add(new Image
                 {
                     Margin = new Thickness(10),
@@ -34,6 +34,7 @@ namespace GroupDiscount.Screens
                     WidthRequest = 25,
                     Aspect = Aspect.AspectFit
                 });
+                memberRow.Children[0].SetBinding(Image.SourceProperty, "memberImage");
 
                 var memberDetails = new StackLayout
                 {

@@ -39,14 +39,14 @@ namespace GroupDiscount.Screens
                             // shadow label gets the same text so the two stay lined up.
                             if (group.ProposedDate.ToLocalTime().Minute > 9)
                             {
-                                VoteText.Text = "Do you agree to meet on " + group.ProposedDate.Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
-                                ProposedVoteShadowText.Text = "Do you agree to meet on " + group.ProposedDate.Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                                VoteText.Text = "Do you agree to meet on " + group.ProposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                                ProposedVoteShadowText.Text = "Do you agree to meet on " + group.ProposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
 
                             }
                             else
                             {
-                                VoteText.Text = "Do you agree to meet on " + group.ProposedDate.Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
-                                ProposedVoteShadowText.Text = "Do you agree to meet on " + group.ProposedDate.Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                                VoteText.Text = "Do you agree to meet on " + group.ProposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
+                                ProposedVoteShadowText.Text = "Do you agree to meet on " + group.ProposedDate.ToLocalTime().Date.ToString("dd/MM/yyyy") + " at " + group.ProposedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.ProposedDate.ToLocalTime().TimeOfDay.Minutes + " ?";
 
                             }
                             Vote.IsVisible = true;
@@ -81,12 +81,12 @@ namespace GroupDiscount.Screens
                             // agreed date.
                             if (group.AgreedDate.ToLocalTime().TimeOfDay.Minutes > 9)
                             {
-                                VotingStatus.Text = "Meeting on " + group.AgreedDate.ToString("dd/MM/yyyy") + " at " + group.AgreedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.AgreedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                                VotingStatus.Text = "Meeting on " + group.AgreedDate.ToLocalTime().ToString("dd/MM/yyyy") + " at " + group.AgreedDate.ToLocalTime().TimeOfDay.Hours + ":" + group.AgreedDate.ToLocalTime().TimeOfDay.Minutes + "!";
 
                             }
                             else
                             {
-                                VotingStatus.Text = "Meeting on " + group.AgreedDate.ToString("dd/MM/yyyy") + " at " + group.AgreedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.AgreedDate.ToLocalTime().TimeOfDay.Minutes + "!";
+                                VotingStatus.Text = "Meeting on " + group.AgreedDate.ToLocalTime().ToString("dd/MM/yyyy") + " at " + group.AgreedDate.ToLocalTime().TimeOfDay.Hours + ":0" + group.AgreedDate.ToLocalTime().TimeOfDay.Minutes + "!";
 
                             }
                         }
