@@ -61,17 +61,23 @@ namespace GroupDiscount.Services
 
         /// <summary>
         /// Each time the connection reaches Connected, rejoins the rooms for the user's current
-        /// interests. This handler is async void, so an exception thrown here is not caught by
-        /// Connect.
+        /// interests. This handler is async void, so it drops its own failures.
         /// </summary>
         private async void _connection_StateChanged(StateChange obj)
         {
             if (obj.NewState == ConnectionState.Connected)
             {
+                try
+                {
                 var groupList = await manager.getCurrentUserInterests("True");
                 for (var i = 0; i < groupList.Count; i++)
                 {
                     await JoinGroup(groupList[i].GroupID);
+                }
+                }
+                catch (Exception)
+                {
+                    //nothing: Connect joins the rooms as well
                 }
             }
         }
@@ -120,13 +126,13 @@ namespace GroupDiscount.Services
                     }
 
                     // Subscribes once, after the first fresh Start, so a later Connect adds no
-                    // second GetMessage handler. OnMessageReceived.Invoke throws
-                    // if no one has subscribed.
+                    // second GetMessage handler. A message with no one subscribed to
+                    // OnMessageReceived is dropped.
                     if (!subscribed)
                     _proxy.On<string, string, string, string>("GetMessage",
                         (name, message, userID, groupID) =>
                         {
-                            OnMessageReceived.Invoke(this,
+                            OnMessageReceived?.Invoke(this,
                                 new ChatMessage
                                 {
                                     Username = name,
@@ -148,7 +154,9 @@ namespace GroupDiscount.Services
             }
             catch (Exception)
             {
-                //nothing
+                // A connection left half made is stopped, so the next Connect (or Send) starts it
+                // again, subscribes and joins the rooms.
+                _connection.Stop();
             }
         }
 

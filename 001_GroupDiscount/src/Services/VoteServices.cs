@@ -58,16 +58,23 @@ namespace GroupDiscount.Services
 
         /// <summary>
         /// Rejoins the rooms for the user's current interests on every transition to Connected.
-        /// This handler is async void, so its exceptions do not reach any caller.
+        /// This handler is async void, so it drops its own failures.
         /// </summary>
         private async void _connection_StateChanged(StateChange obj)
         {
             if (obj.NewState == ConnectionState.Connected)
             {
+                try
+                {
                 var groupList = await manager.getCurrentUserInterests("True");
                 for (var i = 0; i < groupList.Count; i++)
                 {
                     await JoinGroup(groupList[i].GroupID);
+                }
+                }
+                catch (Exception)
+                {
+                    //nothing: Connect joins the rooms as well
                 }
             }
         }
@@ -116,7 +123,7 @@ namespace GroupDiscount.Services
                     _proxy.On<string, string, string, string>("GetVote",
                         (groupid, proposedDateTime, userid, username) =>
                         {
-                            OnVoteRequestReceived.Invoke(this,
+                            OnVoteRequestReceived?.Invoke(this,
                                 new Vote
                                 {
                                     userName = username,
@@ -131,7 +138,7 @@ namespace GroupDiscount.Services
                     _proxy.On<string, string, string, string, string>("GetResult",
                         (groupid, proposedDateTime, yes, no, voteResult) =>
                         {
-                            OnResultReceived.Invoke(this,
+                            OnResultReceived?.Invoke(this,
                                 new VoteResult
                                 {
                                     groupID = groupid,
@@ -155,7 +162,9 @@ namespace GroupDiscount.Services
             }
             catch (Exception)
             {
-                //nothing
+                // A connection left half made is stopped, so the next Connect (or Send) starts it
+                // again, subscribes and joins the rooms.
+                _connection.Stop();
             }
         }
 
