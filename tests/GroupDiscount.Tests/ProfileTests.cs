@@ -124,6 +124,11 @@ namespace GroupDiscount.Tests
             Assert.Equal("Alicia", BackendHost.Store.User(userID).Name);
             AssertUploaded320x240(userID + ".png", SKEncodedImageFormat.Png);
             Assert.Equal(photo, (byte[])Saved("ProfileImage"));
+
+            // A second Update without a new pick keeps the photo.
+            Screen.Tap("updateButton");
+            Screen.RunUntilIdle();
+            Assert.Equal(photo, (byte[])Saved("ProfileImage"));
         }
 
         [Fact]

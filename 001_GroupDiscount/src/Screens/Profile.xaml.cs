@@ -141,7 +141,9 @@ namespace GroupDiscount.Screens
                 if (photoStream != null)
                 {
                     // A single Read fills the whole buffer only when the stream returns every byte
-                    // in one call; this also needs Length, so the stream must be seekable.
+                    // in one call; this also needs Length, so the stream must be seekable. It reads
+                    // from the start, so a second Update without a new pick reads the photo again.
+                    photoStream.Position = 0;
                     byte[] bytes = new byte[photoStream.Length];
                     photoStream.Read(bytes, 0, (int)photoStream.Length);
                     // The local copy keeps the original bytes, while the upload below sends the
