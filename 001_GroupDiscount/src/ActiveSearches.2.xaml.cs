@@ -89,8 +89,8 @@ namespace GroupDiscount
                 connState = 1;
             }
 
-            // This fallback sits outside the try, so a failure in the cache reads here is not
-            // caught and ends the method with the loading overlay still shown.
+            // This fallback sits outside the try, so it leaves out a cached group without its
+            // cached attraction or image rather than throw with the loading overlay still shown.
             if (connState == 1)
             {
                 // The server's entries are dropped, so only the cached ones are shown.
@@ -100,6 +100,7 @@ namespace GroupDiscount
                 {
                     List<Attraction> attractions = await App.Database.GetAttractionAsync(savedGroups[i].AttractionID);
                     List<AttractionImages> images = await App.Database.GetAttractionImage(savedGroups[i].AttractionID);
+                    if (attractions.Count == 0 || images.Count == 0) continue;
                     attractions[0].Image = images[0].image;
                     activeSearches.Add(new UserAttractionInterest { GroupID = savedGroups[i].GroupID, UserID = savedGroups[i].UserID, Attraction = attractions[0], StartDate = savedGroups[i].StartDate, EndDate = savedGroups[i].EndDate, OurNumberOfPeople = savedGroups[i].OurNumberOfPeople, TotalNumberOfPeople = savedGroups[i].TotalNumberOfPeople });
                 }
@@ -297,9 +298,10 @@ namespace GroupDiscount
                 AttractionBanner.StartAd(new string[] { activeSearches[index].Attraction.Name, activeSearches[index].Attraction.Address, activeSearches[index].Attraction.City });
                 GrayLayout.IsVisible = true;
                 AttractionImage.StyleId = activeSearches[index].Attraction.AttractionID.ToString();
-                // The lambda reads index when the image loads, not when this line runs, so a quick
-                // second tap can change which image is shown.
-                AttractionImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(activeSearches[index].Attraction.Image));
+                // The lambda keeps this row's image, so a quick second tap cannot change which image
+                // is shown.
+                byte[] attractionImage = activeSearches[index].Attraction.Image;
+                AttractionImage.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(attractionImage));
                 AttractionName.Text = activeSearches[index].Attraction.Name;
                 Prices.Text = "Single: £" + activeSearches[index].Attraction.NormalPrice + "   |   Group: £" + activeSearches[index].Attraction.GroupPrice;
                 Position position = new Position(activeSearches[index].Attraction.Latitude, activeSearches[index].Attraction.Longitude);

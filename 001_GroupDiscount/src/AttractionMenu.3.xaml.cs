@@ -303,10 +303,10 @@ namespace GroupDiscount
                 NoAttractions.Text = "There is no Internet Access. \n Please try again later.";
                 NoAttractions.IsVisible = true;
 
-                // On this failure path Register and Confirm are re-enabled, whereas the offline
-                // branch disables Register.
-                RegisterButton.IsEnabled = true;
-                ConfirmButton.IsEnabled = true;
+                // On this failure path Register and Confirm are disabled, as when the connection is
+                // lost.
+                RegisterButton.IsEnabled = false;
+                ConfirmButton.IsEnabled = false;
             }
 
             base.OnAppearing();
@@ -324,8 +324,11 @@ namespace GroupDiscount
                 LoadingLayout.FadeTo(.5, 200);
                 SpinningWheel.IsRunning = true;
                 // Each keystroke starts its own search. Because results are awaited, replies can
-                // arrive in a different order than the keystrokes.
-                ObservableCollection<Attraction> search = await searchData("Attraction", searchBox.Text);
+                // arrive in a different order than the keystrokes: a reply for a text changed since
+                // is dropped, and the search for the newer text draws the tiles.
+                string text = searchBox.Text;
+                ObservableCollection<Attraction> search = await searchData("Attraction", text);
+                if (text != searchBox.Text) return;
 
                 if (search.Count > 0)
                 {
@@ -367,7 +370,9 @@ namespace GroupDiscount
                 LoadingLayout.IsVisible = true;
                 LoadingLayout.FadeTo(.5, 200);
                 SpinningWheel.IsRunning = true;
-                ObservableCollection<Attraction> search = await searchData("Attraction", searchBox.Text);
+                string text = searchBox.Text;
+                ObservableCollection<Attraction> search = await searchData("Attraction", text);
+                if (text != searchBox.Text) return;
 
                 if (search.Count > 0)
                 {
@@ -434,7 +439,9 @@ namespace GroupDiscount
                 LoadingLayout.IsVisible = true;
                 LoadingLayout.FadeTo(.5, 200);
                 SpinningWheel.IsRunning = true;
-                ObservableCollection<Attraction> search = await searchData("Attraction", searchBox.Text);
+                string text = searchBox.Text;
+                ObservableCollection<Attraction> search = await searchData("Attraction", text);
+                if (text != searchBox.Text) return;
 
                 if (search.Count > 0)
                 {

@@ -59,10 +59,9 @@ namespace GroupDiscount {
 
         }
         /// <summary>
-        /// Declared async void, so callers cannot await it and an exception here is not passed back
-        /// to the caller.
+        /// Callers can await the delete, and an exception here is passed back to them.
         /// </summary>
-        public async void DeleteGroup(int groupID) {
+        public async Task DeleteGroup(int groupID) {
             if (await database.Table<GroupToSave>().CountAsync() > 0) {
                 if ((await database.Table<GroupToSave>().Where(i => i.groupID == groupID).ToListAsync()).Count > 0) {
                     await database.Table<GroupToSave>().Where(i => i.groupID == groupID).DeleteAsync();

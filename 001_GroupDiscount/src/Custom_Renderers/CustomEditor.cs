@@ -11,6 +11,7 @@ namespace GroupDiscount.Custom_Renderers
 
         public CustomEditor()
         {
+            this.TextChanged += CustomEditor_TextChanged;
         }
 
         /// <summary>
