@@ -118,6 +118,8 @@ namespace GroupDiscount.Tests
             WaitForList();
             Assert.Equal(new[] { "Tower of London" }, Cards.Select(c => c.name));
 
+            // A cached search whose attraction was never cached is left out.
+            App.Database.SaveGroupAsync(new DataObjects.UserAttractionInterestWithoutAttraction { UserID = "google|alice", AttractionID = Eye, StartDate = D(4, 1), EndDate = D(4, 2) }).Wait();
             Screen.SetNetwork(false);
             TestPhone.Launch(freshPhone: false);
             WaitForList();
