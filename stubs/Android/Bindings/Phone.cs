@@ -72,6 +72,7 @@ namespace GroupDiscount.Stubs
             GoogleAccount = null;
             FacebookAccount = null;
             lock (Notifications) Notifications.Clear();
+            lock (PendingIntent.Kept) PendingIntent.Kept.Clear();
             lock (StartedActivities) StartedActivities.Clear();
             lock (OpenedUris) OpenedUris.Clear();
             AdsShown = 0;

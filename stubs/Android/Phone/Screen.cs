@@ -192,7 +192,8 @@ namespace GroupDiscount.Stubs
             lock (Phone.Notifications) Phone.Notifications.Remove(notification);
             if (!InBackground) MainLoop.Invoke(() => Activity.PerformPause());
             InBackground = false;
-            Touch(() => { Activity.PerformNewIntent(notification.Intent); Activity.PerformResume(); });
+            var intent = notification.ContentIntent.Send();
+            Touch(() => { Activity.PerformNewIntent(intent); Activity.PerformResume(); });
         }
 
         /// <summary>The element shown under that name or text (for checks).</summary>

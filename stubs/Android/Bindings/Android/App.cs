@@ -111,8 +111,16 @@ namespace Android.App
     [Flags]
     public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000 }
 
+    /// <summary>
+    /// The system keeps pending intents: asking again with the same request code, flags and an intent equal by
+    /// FilterEquals (extras not compared) returns the kept one, with its old extras unless UpdateCurrent
+    /// (CancelCurrent drops it first, NoCreate creates none); a OneShot one is dropped once sent.
+    /// </summary>
     public class PendingIntent : Java.Lang.Object
     {
+        const PendingIntentFlags NotKept = PendingIntentFlags.NoCreate | PendingIntentFlags.CancelCurrent | PendingIntentFlags.UpdateCurrent;
+        internal static readonly List<PendingIntent> Kept = new List<PendingIntent>();
+
         PendingIntent(int requestCode, Intent intent, PendingIntentFlags flags)
         {
             RequestCode = requestCode; Intent = intent; Flags = flags;
@@ -122,6 +130,23 @@ namespace Android.App
         public PendingIntentFlags Flags { get; }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent(requestCode, intent, flags);
+        {
+            lock (Kept)
+            {
+                var kept = Kept.Find(p => p.RequestCode == requestCode && p.Flags == (flags & ~NotKept) && p.Intent.FilterEquals(intent));
+                if (kept != null && flags.HasFlag(PendingIntentFlags.CancelCurrent)) { Kept.Remove(kept); kept = null; }
+                if (kept != null && flags.HasFlag(PendingIntentFlags.UpdateCurrent)) kept.Intent.ReplaceExtras(intent);
+                if (kept != null || flags.HasFlag(PendingIntentFlags.NoCreate)) return kept;
+                Kept.Add(kept = new PendingIntent(requestCode, intent, flags & ~NotKept));
+                return kept;
+            }
+        }
+
+        /// <summary>Sends it (a tap on its notification): the intent to deliver; a OneShot one is then dropped.</summary>
+        internal Intent Send()
+        {
+            if (Flags.HasFlag(PendingIntentFlags.OneShot)) lock (Kept) Kept.Remove(this);
+            return Intent;
+        }
     }
 }

@@ -69,6 +69,15 @@ namespace Android.Content
             Type = type;
             return this;
         }
+
+        /// <summary>Same action, type and class (the stand-in has no data or categories); extras are not compared.</summary>
+        public bool FilterEquals(Intent other) => other != null && Action == other.Action && Type == other.Type && Component == other.Component;
+
+        public Intent ReplaceExtras(Intent src)
+        {
+            Extras = src.Extras;
+            return this;
+        }
     }
 }
 
