@@ -49,8 +49,9 @@ namespace GroupDiscount.Droid
             intent.AddFlags(ActivityFlags.ClearTop);
             intent.PutExtra("groupid", groupID);
 
-            // OneShot means the intent can be used only once.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            // OneShot means the intent can be used only once; UpdateCurrent puts this push's group
+            // into a pending intent still unused from an earlier push, which Android hands back.
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
 
             var notificationBuilder = new NotificationCompat.Builder(this)

@@ -123,6 +123,20 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void Tapping_the_newest_notification_opens_its_group_after_a_push_for_another_one()
+        {
+            TestPhone.Launch();
+            TestPhone.SignIn("alice", "Alice");
+            string abbey = Group(Abbey, 1, 2), seaLife = Group(SeaLife, 1, 1);
+
+            Screen.Push(seaLife, "Bob: fish at ten");
+            Screen.Push(abbey, "Bob: hello");
+            Screen.OpenNotification();
+
+            Assert.True(TestPhone.WaitFor(() => ChatOf(abbey)), Screen.Show());
+        }
+
+        [Fact]
         public void Push_registration_stores_the_installation_tagged_with_the_new_user()
         {
             TestPhone.Launch();
