@@ -153,10 +153,9 @@ namespace GroupDiscount.Droid
                         {
                             List<Attraction> temp = await App.Database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
                             List<AttractionImages> images = await App.Database.GetAttractionImage(temp[0].AttractionID);
-                            // Assumes a saved image exists for every locally known attraction; an
-                            // empty image list throws here, and in async void that exception is
-                            // not returned to any caller.
-                            temp[0].Image = images[0].image;
+                            // A locally known attraction whose image was never saved opens without
+                            // an image.
+                            temp[0].Image = images.FirstOrDefault()?.image;
                             await App.Current.MainPage.Navigation.PushAsync(new ChatScreen(groupID, temp[0]));
                         }
                         else
@@ -193,7 +192,7 @@ namespace GroupDiscount.Droid
 
                             List<Attraction> temp = await App.Database.GetAttractionAsync(activities.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
                             List<AttractionImages> atImage = await App.Database.GetAttractionImage(temp[0].AttractionID);
-                            temp[0].Image = atImage[0].image;
+                            temp[0].Image = atImage.FirstOrDefault()?.image;
                             await App.Current.MainPage.Navigation.PushAsync(new ChatScreen(groupID, temp[0]));
 
                         }
@@ -268,7 +267,7 @@ namespace GroupDiscount.Droid
                     {
                         List<Attraction> temp = await database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
                         List<AttractionImages> images = await database.GetAttractionImage(temp[0].AttractionID);
-                        temp[0].Image = images[0].image;
+                        temp[0].Image = images.FirstOrDefault()?.image;
                         // The App constructor taking a group and attraction is used so the app
                         // starts straight into that group's chat.
                         LoadApplication(new App(groupID, temp[0]));

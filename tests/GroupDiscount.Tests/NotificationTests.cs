@@ -137,6 +137,44 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void A_notification_for_a_cached_group_whose_image_was_never_saved_opens_its_chat()
+        {
+            TestPhone.Launch();
+            string abbey = Group(Abbey, 1, 2), seaLife = Group(SeaLife, 1, 1);
+            TestPhone.SignIn("alice", "Alice");
+            Screen.Tab("Groups");
+            Assert.True(TestPhone.WaitFor(() => App.Database.GetGroupsAsync().Result.Count == 2), Screen.Show());
+
+            // While another group's chat is open.
+            Screen.Tap("SEA LIFE London Aquarium");
+            Assert.True(TestPhone.WaitFor(() => ChatOf(seaLife)), Screen.Show());
+            ForgetAttractionImages();
+            Screen.Push(abbey, "Bob: hello");
+            Screen.OpenNotification();
+            Assert.True(TestPhone.WaitFor(() => ChatOf(abbey)), Screen.Show());
+
+            // From the groups list.
+            Screen.Back();
+            Screen.Back();
+            Assert.True(TestPhone.WaitFor(() => TestPhone.Page is ActiveSearches) && Screen.RunUntilIdle(), Screen.Show());
+            ForgetAttractionImages();
+            Screen.Push(abbey, "Bob: again");
+            Screen.OpenNotification();
+            Assert.True(TestPhone.WaitFor(() => ChatOf(abbey)), Screen.Show());
+
+            // After the app was closed.
+            ForgetAttractionImages();
+            ColdStartFromNotification(abbey);
+        }
+
+        // The phone's cache keeps its groups and attractions but holds no attraction image.
+        static void ForgetAttractionImages()
+        {
+            using var cache = new SQLite.SQLiteConnection(Path.Combine(Screen.AppFolder, "Chat.db3"));
+            cache.DeleteAll<DataObjects.AttractionImages>();
+        }
+
+        [Fact]
         public void Push_registration_stores_the_installation_tagged_with_the_new_user()
         {
             TestPhone.Launch();
