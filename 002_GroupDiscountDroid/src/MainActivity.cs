@@ -305,8 +305,8 @@ namespace GroupDiscount.Droid
             base.OnActivityResult(requestCode, resultCode, data);
             // Forwards results to the Facebook callback manager so the login flow reaches
             // OnSuccess, OnCancel or OnError. callbackManager is only set by AuthenticateFacebook,
-            // so it is null until a Facebook login has started.
-            callbackManager.OnActivityResult(requestCode, (int)resultCode, data);
+            // so results arriving before a Facebook login has started are not forwarded.
+            callbackManager?.OnActivityResult(requestCode, (int)resultCode, data);
         }
 
         public void OnCancel()
@@ -325,13 +325,21 @@ namespace GroupDiscount.Droid
         {
             var loginResult = result as Xamarin.Facebook.Login.LoginResult;
             // Exchanges the Facebook access token for a backend user by posting it as access_token
-            // in the login body.
+            // in the login body; a failed exchange reports null, as a failed login.
             var token = loginResult.AccessToken.Token;
             var body = new Newtonsoft.Json.Linq.JObject
             {
                 { "access_token", Newtonsoft.Json.Linq.JToken.FromObject(token) }
             };
-            var user = await BackendManager.DefaultManager.CurrentClient.LoginAsync(MobileServiceAuthenticationProvider.Facebook, body);
+            MobileServiceUser user;
+            try
+            {
+                user = await BackendManager.DefaultManager.CurrentClient.LoginAsync(MobileServiceAuthenticationProvider.Facebook, body);
+            }
+            catch (Exception)
+            {
+                user = null;
+            }
             loginPage.LoggedInOnFacebook(user);
         }
 

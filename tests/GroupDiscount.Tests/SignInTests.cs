@@ -86,6 +86,31 @@ namespace GroupDiscount.Tests
         }
 
         [Fact]
+        public void An_activity_result_before_any_Facebook_sign_in_leaves_the_buttons()
+        {
+            var activity = TestPhone.Launch();
+
+            MainLoop.Invoke(() => activity.PerformActivityResult(9001, Android.App.Result.Ok, new Android.Content.Intent()));
+
+            Assert.True(ButtonsShown, Screen.Show());
+        }
+
+        [Fact]
+        public void Facebook_sign_in_while_the_backend_is_down_brings_the_buttons_back()
+        {
+            TestPhone.Launch();
+            BackendHost.Stop();
+            try
+            {
+                SignInWith("facebook", "carol");
+
+                Assert.True(TestPhone.WaitFor(() => ButtonsShown), Screen.Show());
+                Assert.Null(Saved("UserID"));
+            }
+            finally { BackendHost.Start(TestPhone.BackendUrl); }
+        }
+
+        [Fact]
         public void Cancelled_Google_sign_in_after_logout_does_not_sign_the_last_user_in_again()
         {
             TestPhone.Launch();
