@@ -160,9 +160,9 @@ namespace GroupDiscount.Droid
                         }
                         else
                         {
-                            // The backend path expects getGroup to return at least one group; an
-                            // empty result fails at the index below.
+                            // A group the backend no longer returns opens nothing.
                             var group = await backendManager.getGroup(groupID);
+                            if (group.Count == 0) return;
                             List<AttractionImages> imagesList = await App.Database.GetAttractionImage(group[0].Attraction.AttractionID);
                             if (imagesList.Count > 0)
                             {
@@ -200,6 +200,7 @@ namespace GroupDiscount.Droid
                         {
 
                             var group = await backendManager.getGroup(groupID);
+                            if (group.Count == 0) return;
 
                             List<AttractionImages> images = await App.Database.GetAttractionImage(group[0].Attraction.AttractionID);
                             if (images.Count > 0)
@@ -275,6 +276,8 @@ namespace GroupDiscount.Droid
                     else
                     {
                         var group = await backendManager.getGroup(groupID);
+                        // A group the backend no longer returns starts the normal app.
+                        if (group.Count == 0) { LoadApplication(new App(null, null)); return; }
 
                         List<AttractionImages> imagesList = await database.GetAttractionImage(group[0].Attraction.AttractionID);
                         if (imagesList.Count > 0)
