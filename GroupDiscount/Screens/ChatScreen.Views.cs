@@ -3,7 +3,7 @@
 namespace GroupDiscount.Screens {
     public partial class ChatScreen : Xamarin.Forms.ContentPage {
 
-        // Views built by InitializeComponent (ChatScreen.4.xaml.cs).
+        // Views built by InitializeComponent (ChatScreen.Layout.cs).
         private Xamarin.Forms.Label Arrow;
         private FFImageLoading.Forms.CachedImage AttractionImage;
         private Xamarin.Forms.Label AttractionName;
