@@ -9,7 +9,7 @@ namespace GroupDiscount
 {
 	public partial class ActiveSearches : ContentPage
 	{
-        private sealed partial class av
+        private sealed partial class SearchCardTemplate
         {
             internal ActiveSearches root;
 

@@ -337,10 +337,5 @@ namespace GroupDiscount
                 await Navigation.PushAsync(new Screens.ChatScreen(activeSearches[index].GroupID, activeSearches[index].Attraction), false);
             }
         }
-
-        /// <summary>
-        /// Fills the list with the user's searches and groups; the tabs call it when this tab shows.
-        /// </summary>
-        public Task addTokens() => updateList();
     }
 }

@@ -40,7 +40,7 @@ namespace GroupDiscount {
         
         public ActiveSearches() {
             this.InitializeComponent();
-            this.activeSearchesView.ItemTemplate = new Xamarin.Forms.DataTemplate(new av { root = this }.LoadDataTemplate);
+            this.activeSearchesView.ItemTemplate = new Xamarin.Forms.DataTemplate(new SearchCardTemplate { root = this }.LoadDataTemplate);
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<Xamarin.Forms.PlatformConfiguration.iOS>(), true);
             this.NumberOfPeople.SelectedIndexChanged += NumberOfPeople_SelectedIndexChanged;
             Xamarin.Forms.NavigationPage.SetHasBackButton(this, true);

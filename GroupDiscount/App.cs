@@ -68,7 +68,7 @@ namespace GroupDiscount
                 {
                     if (voteServices == null)
                     {
-                        voteServices = VoteServices.DefaultChatService;
+                        voteServices = VoteServices.DefaultVoteService;
                     }
                     return voteServices;
                 }

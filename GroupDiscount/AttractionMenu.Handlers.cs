@@ -495,21 +495,10 @@ namespace GroupDiscount
         }
 
         /// <summary>
-        /// Puts the tiles on the tab: the first call loads the filters and the attractions through
-        /// StartUp; once ready is set, StartUp only shows the offline state when there is no
-        /// Internet, and OnAppearing does the reloading.
-        /// </summary>
-        public Task addTokens()
-        {
-            StartUp();
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
         /// A cold start from a notification: opens the notified group's chat (the tabs hold its
         /// id) over this tab.
         /// </summary>
-        public async Task NavigateToNotificationAttractionPage(Attraction attraction)
+        public async Task OpenNotificationGroupChat(Attraction attraction)
         {
             await Navigation.PushAsync(new Screens.ChatScreen(((Screens.GDTabbedPage)Parent).notificationGroup, attraction));
         }
@@ -517,7 +506,7 @@ namespace GroupDiscount
         /// <summary>
         /// Online: the search bar gets its colour and controls back.
         /// </summary>
-        public void recolment()
+        public void ShowOnline()
         {
             filterFrame.IsEnabled = true;
             searchBox.IsEnabled = true;
@@ -525,10 +514,10 @@ namespace GroupDiscount
         }
 
         /// <summary>
-        /// Offline: addTokens (StartUp) has greyed the search bar and shown the no-Internet
+        /// Offline: StartUp has greyed the search bar and shown the no-Internet
         /// message; Register goes off as well.
         /// </summary>
-        public void showBarChart()
+        public void ShowOffline()
         {
             RegisterButton.IsEnabled = false;
         }

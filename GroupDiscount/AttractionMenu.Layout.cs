@@ -199,7 +199,7 @@ namespace GroupDiscount
             };
             FiltersShadow.ItemTapped += Filters_ItemTapped;
             FiltersShadow.IsEnabled = false;
-            var filtersShadowLoader = new bx { root = this };
+            var filtersShadowLoader = new FiltersShadowTemplate { root = this };
             var filtersShadowTemplate = new DataTemplate(filtersShadowLoader.LoadDataTemplate);
             filtersShadowLoader.parentValues = new object[]
             {
@@ -325,7 +325,7 @@ namespace GroupDiscount
             };
             Filters.ItemTapped += Filters_ItemTapped;
             Filters.IsEnabled = false;
-            var filtersLoader = new bz { root = this };
+            var filtersLoader = new FiltersTemplate { root = this };
             var filtersTemplate = new DataTemplate(filtersLoader.LoadDataTemplate);
             filtersLoader.parentValues = new object[]
             {

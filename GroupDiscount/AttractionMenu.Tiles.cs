@@ -105,7 +105,7 @@ namespace GroupDiscount
                 attractionItems.Children.Clear();
                 var mainDisplayInfo = DeviceDisplay.MainDisplayInfo;
                 //configuration for what columns and rows will be used for the menu
-                int row = 1, column = 1;
+                int column = 1, row = 1;
                 bool started2ndColumn = false;
                 // This first row definition, 50 high, sits ahead of the tile rows.
                 attractionItems.RowDefinitions.Add(new RowDefinition { Height = 50 });
@@ -292,30 +292,30 @@ namespace GroupDiscount
                     name.LineBreakMode = LineBreakMode.WordWrap;
                     attractionItem.Children.Add(name);
                     name.FontAttributes = FontAttributes.Bold;
-                    //Adding attraction item to the grid, 2 in each column.
-                    attractionItems.Children.Add(attractionItem, row, column);
+                    //Adding attraction item to the grid: the first half down column 1, the rest down column 3.
+                    attractionItems.Children.Add(attractionItem, column, row);
                     // The integer split point is (Count - 1) / 2. For 5 items it is 2: i = 0 and 1
-                    // advance column along the first line, and i = 2 still gets placed at column 3
+                    // advance row down the first column, and i = 2 still gets placed at its row 3
                     // before the switch.
                     if (i < (datatable.Count - 1) / 2)
                     {
-                        row = 1;
-                        column++;
+                        column = 1;
+                        row++;
                     }
-                    // From the split point on, row becomes 3 and column restarts at 1 only once,
-                    // through started2ndColumn. With 5 items, i = 3 and i = 4 land at columns 1
+                    // From the split point on, column becomes 3 and row restarts at 1 only once,
+                    // through started2ndColumn. With 5 items, i = 3 and i = 4 land at rows 1
                     // and 2.
                     if (i >= (datatable.Count - 1) / 2)
                     {
-                        row = 3;
+                        column = 3;
                         if (started2ndColumn == false)
                         {
-                            column = 1;
+                            row = 1;
                             started2ndColumn = true;
                         }
                         else
                         {
-                            column++;
+                            row++;
                         }
                     }
                 }

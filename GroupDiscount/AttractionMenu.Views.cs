@@ -50,7 +50,7 @@ namespace GroupDiscount {
         private Xamarin.Forms.DatePicker EndDate;
         private Xamarin.Forms.Button ConfirmButton;
 
-        private sealed class bx
+        private sealed class FiltersShadowTemplate
         {
             internal AttractionMenu root;
             internal object[] parentValues;
@@ -58,7 +58,7 @@ namespace GroupDiscount {
             internal object LoadDataTemplate() => CreateFilterCell();
         }
 
-        private sealed class bz
+        private sealed class FiltersTemplate
         {
             internal AttractionMenu root;
             internal object[] parentValues;

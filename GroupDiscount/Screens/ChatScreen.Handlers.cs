@@ -648,7 +648,7 @@ namespace GroupDiscount.Screens
             BackArrow_Tapped(Arrow, EventArgs.Empty);
         }
 
-        // The Report button of a member row (fw); the row's user id rides on the button's ClassId.
+        // The Report button of a member row (MemberRowTemplate); the row's user id rides on the button's ClassId.
         private void Button_Clicked(object sender, EventArgs e)
         {
             string userID = ((Button)sender).ClassId;

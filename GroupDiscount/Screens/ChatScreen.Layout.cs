@@ -415,7 +415,7 @@ namespace GroupDiscount.Screens
             infoStack.Children.Add(AttractionBanner);
             AttractionInfo = NewDialog(root, infoStack, false);
 
-            // Member list: fw builds each row with its Report button; the shadow rows have none
+            // Member list: MemberRowTemplate builds each row with its Report button; the shadow rows have none
             var membersTitle = NewLabel(NamedSize.Medium, titleColor, cooperBlack, "Group Members");
             membersListShadow = new ListView
             {
@@ -431,7 +431,7 @@ namespace GroupDiscount.Screens
             membersShadowStack.Children.Add(membersListShadow);
             membersShadow = NewDialog(root, membersShadowStack, true);
 
-            var memberRows = new fw { root = this };
+            var memberRows = new MemberRowTemplate { root = this };
             membersList = new ListView
             {
                 RowHeight = 80,

@@ -7,7 +7,7 @@ namespace GroupDiscount.Screens
 {
     public partial class ChatScreen : ContentPage
     {
-        private sealed partial class fw
+        private sealed partial class MemberRowTemplate
         {
             /// <summary>
             /// Builds one member row for the list; the binding paths must match the item's property

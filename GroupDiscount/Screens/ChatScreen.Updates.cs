@@ -175,7 +175,7 @@ namespace GroupDiscount.Screens
                         previousChatMessage = new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID };
                         // This timestamp is the reference for the repeat window in the else
                         // branch. It must be set every time a message is accepted.
-                        datetime = System.DateTime.Now;
+                        lastMessageAcceptedAt = System.DateTime.Now;
                         await App.Database.SaveMessageAsync(new ChatMessage()
                         {
                             Username = e.Username,
@@ -303,13 +303,13 @@ namespace GroupDiscount.Screens
                     // must wait 10 seconds and others wait 2. For example, a repeat that arrives
                     // 1.5 seconds after a user message is dropped, and one that arrives at 2.5
                     // seconds is shown again.
-                    if (System.DateTime.Now > datetime.AddSeconds(seconds))
+                    if (System.DateTime.Now > lastMessageAcceptedAt.AddSeconds(seconds))
                     {
                         if (e.groupID == groupID)
                         {
                             group.Messages.Add(new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID });
                             previousChatMessage = new ChatMessage() { Message = e.Message, userID = e.userID, Username = e.Username, groupID = e.groupID };
-                            datetime = System.DateTime.Now;
+                            lastMessageAcceptedAt = System.DateTime.Now;
                             await App.Database.SaveMessageAsync(new ChatMessage()
                             {
                                 Username = e.Username,
@@ -581,22 +581,22 @@ namespace GroupDiscount.Screens
                 case 3:
                     // The loop body runs at least once and then repeats every 200 ms plus the fade
                     // time until underVote becomes false. If no vote is active, the button pulses
-                    // exactly once. The touchProposeButton flag stops a second pulse from
+                    // exactly once. The callVotePulseRunning flag stops a second pulse from
                     // overlapping one that is already running.
                     do {
-                        if (touchProposeButton == false)
+                        if (callVotePulseRunning == false)
                         await Device.InvokeOnMainThreadAsync(async () =>
                         {
 
                             callVoteButton.BackgroundColor = Color.FromHex("#4472c4");
-                            touchProposeButton = true;
+                            callVotePulseRunning = true;
                             await touchProposeButton1.FadeTo(0.5, 200);
                             await touchProposeButtonShadow.FadeTo(0.5, 200);
                             await touchProposeButton1.FadeTo(0, 200);
                             await touchProposeButtonShadow.FadeTo(0, 200);
                             touchProposeButton1.Opacity = 1;
                             touchProposeButtonShadow.Opacity = 1;
-                            touchProposeButton = false;
+                            callVotePulseRunning = false;
                         });
                         System.Threading.Thread.Sleep(200);
 

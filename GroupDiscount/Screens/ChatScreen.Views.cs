@@ -86,7 +86,7 @@ namespace GroupDiscount.Screens {
         private Xamarin.Forms.StackLayout LeaveGroupShadow;
         private Xamarin.Forms.StackLayout LeaveGroup;
 
-        private sealed partial class fw
+        private sealed partial class MemberRowTemplate
         {
             internal ChatScreen root;
         }

@@ -182,8 +182,8 @@ namespace GroupDiscount.Screens
             VoteServices voteServices;
             List<chatOptionsSummary> chatOptions;
             chatOptionsSummary userDetails, leavegroup;
-            bool underVote, hasAlreadyVoted, left, systemMessage, onAd, touchProposeButton;
-            DateTime datetime;
+            bool underVote, hasAlreadyVoted, left, systemMessage, onAd, callVotePulseRunning;
+            DateTime lastMessageAcceptedAt;
             Xamarin.Forms.Maps.Map AddressMap;
             Pin pin;
             public ChatScreen(string groupID, Attraction attraction)

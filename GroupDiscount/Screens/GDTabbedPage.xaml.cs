@@ -43,9 +43,9 @@ namespace GroupDiscount.Screens
             // The Attractions tab loads its tiles on its first show (later shows reload in its OnAppearing);
             // the Groups tab loads its list on every show, the first one included.
             if (CurrentPage is AttractionMenu)
-                await (CurrentPage as AttractionMenu).addTokens();
+                (CurrentPage as AttractionMenu).StartUp();
             else if (CurrentPage is ActiveSearches)
-                (CurrentPage as ActiveSearches).addTokens();
+                (CurrentPage as ActiveSearches).updateList();
             // Reconnection needs full Internet access and a successful token refresh; otherwise
             // the chat and voting services are left untouched.
             if (Connectivity.NetworkAccess == NetworkAccess.Internet)
@@ -83,7 +83,7 @@ namespace GroupDiscount.Screens
                     if (notificationAttraction != null)
                     {
                         CurrentPage = Children[0];
-                        await (CurrentPage as AttractionMenu).NavigateToNotificationAttractionPage(notificationAttraction);
+                        await (CurrentPage as AttractionMenu).OpenNotificationGroupChat(notificationAttraction);
                     }
                     // Showing the Groups tab loads it (GDTabbedPage_CurrentPageChanged).
                     else if (notificationGroup != null)
@@ -100,27 +100,27 @@ namespace GroupDiscount.Screens
                 if (CurrentPage is ActiveSearches)
                 {
                     if(BackendManager.DefaultManager.ActiveSearchNavigationStack.Count == 1)
-                    (CurrentPage as ActiveSearches).addTokens();
+                    (CurrentPage as ActiveSearches).updateList();
                 }
                 else if (CurrentPage is AttractionMenu)
                 {
                     if (BackendManager.DefaultManager.AttractionNavigationStack.Count == 1)
                     {
-                        await (CurrentPage as AttractionMenu).addTokens();
+                        (CurrentPage as AttractionMenu).StartUp();
                         // Any access other than None, including limited access, takes this branch;
-                        // only None shows the bar chart.
+                        // only None shows the offline state.
                         if (NetworkAccess.None != Connectivity.NetworkAccess)
                         {
-                            (CurrentPage as AttractionMenu).recolment();
+                            (CurrentPage as AttractionMenu).ShowOnline();
                         }
                         else
                         {
-                            (CurrentPage as AttractionMenu).showBarChart();
+                            (CurrentPage as AttractionMenu).ShowOffline();
                         }
                     }
                     else if (BackendManager.DefaultManager.AttractionNavigationStack.Count == 2 && BackendManager.DefaultManager.ActiveSearchNavigationStack.Count == 1)
                     {
-                        await (CurrentPage as AttractionMenu).addTokens();
+                        (CurrentPage as AttractionMenu).StartUp();
                     }
                 }
             }

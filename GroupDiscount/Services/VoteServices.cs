@@ -13,7 +13,7 @@ namespace GroupDiscount.Services
     /// </summary>
     public class VoteServices
     {
-        private static VoteServices defaultChat = new VoteServices();
+        private static VoteServices defaultVote = new VoteServices();
         private readonly HubConnection _connection;
         private readonly IHubProxy _proxy;
         BackendManager manager = BackendManager.DefaultManager;
@@ -28,12 +28,12 @@ namespace GroupDiscount.Services
 
 
         /// <summary>
-        /// Returns the shared VoteServices instance, despite the chat-style name.
+        /// Returns the shared VoteServices instance.
         /// </summary>
-        public static VoteServices DefaultChatService
+        public static VoteServices DefaultVoteService
         {
-            get => defaultChat;
-            private set => defaultChat = value;
+            get => defaultVote;
+            private set => defaultVote = value;
         }
 
         public event EventHandler<Vote> OnVoteRequestReceived;

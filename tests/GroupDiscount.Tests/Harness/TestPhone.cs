@@ -47,7 +47,7 @@ namespace GroupDiscount.Tests
         {
             // The app's static services outlive a test in this process, not on a phone: stop them and drop the
             // handlers of the previous test's pages, as a new process would.
-            foreach (var service in new object[] { ChatServices.DefaultChatService, VoteServices.DefaultChatService })
+            foreach (var service in new object[] { ChatServices.DefaultChatService, VoteServices.DefaultVoteService })
             {
                 ((HubConnection)service.GetType().GetField("_connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service)).Stop();
                 foreach (var field in service.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
