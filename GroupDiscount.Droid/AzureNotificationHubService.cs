@@ -34,8 +34,8 @@ namespace GroupDiscount.Droid
                         {"body", "{\"data\":{\"message\":\"$(messageParam)\",\"groupid\":\"$(id)\"}}"}
                     };
                     await push.RegisterAsync(token, templates);
-                    Log.Info("Push Installation Id: ", push.InstallationId.ToString());
-                    Application.Current.Properties["InstallationID"] = push.InstallationId.ToString();
+                    Log.Info("Push Installation Id: ", push.InstallationId);
+                    Application.Current.Properties["InstallationID"] = push.InstallationId;
                     await Application.Current.SavePropertiesAsync();
                     // After the registration, pushes the installation id with the user id as its
                     // tag to the backend, so pushes can be addressed to this user.

@@ -34,7 +34,7 @@ namespace GroupDiscount.Droid
             {
                 SendNotification(messageBody, groupID);
             }           
-            if (Xamarin.Forms.Application.Current?.Properties.ContainsKey("GroupOpen") == true && (string)Xamarin.Forms.Application.Current.Properties["GroupOpen"].ToString() != groupID)
+            if (Xamarin.Forms.Application.Current?.Properties.ContainsKey("GroupOpen") == true && Xamarin.Forms.Application.Current.Properties["GroupOpen"].ToString() != groupID)
             {
                
                 SendNotification(messageBody, groupID);

@@ -151,7 +151,7 @@ namespace GroupDiscount.Droid
                         // instead.
                         if (presence.Where(i => i.GroupID == groupID).Count() > 0)
                         {
-                            List<Attraction> temp = await App.Database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
+                            List<Attraction> temp = await App.Database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID).First().AttractionID);
                             List<AttractionImages> images = await App.Database.GetAttractionImage(temp[0].AttractionID);
                             // A locally known attraction whose image was never saved opens without
                             // an image.
@@ -178,8 +178,7 @@ namespace GroupDiscount.Droid
                                 group[0].Attraction.Image = thisAttraction[0].Image;
                             }
 
-                            // Saves a fresh Attraction copied field by field, so a later
-                            // notification for this group's attraction can take the local path.
+                            // Saves a fresh Attraction, copied field by field, to the local cache.
                             await App.Database.SaveAttractionAsync(new Attraction() { AttractionID = group[0].Attraction.AttractionID, Name = group[0].Attraction.Name, NormalPrice = group[0].Attraction.NormalPrice, GroupPrice = group[0].Attraction.GroupPrice, CanBuyAtBooth = group[0].Attraction.CanBuyAtBooth, Address = group[0].Attraction.Address, AttractionTypeID = group[0].Attraction.AttractionTypeID, City = group[0].Attraction.City, Description = group[0].Attraction.Description, Latitude = group[0].Attraction.Latitude, Longitude = group[0].Attraction.Longitude, MinimumNumber = group[0].Attraction.MinimumNumber, Website = group[0].Attraction.Website });
                             await App.Current.MainPage.Navigation.PushAsync(new ChatScreen(groupID, group[0].Attraction));
                         }
@@ -190,7 +189,7 @@ namespace GroupDiscount.Droid
                         if (activities.Where(i => i.GroupID == groupID).Count() > 0)
                         {
 
-                            List<Attraction> temp = await App.Database.GetAttractionAsync(activities.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
+                            List<Attraction> temp = await App.Database.GetAttractionAsync(activities.Where(i => i.GroupID == groupID).First().AttractionID);
                             List<AttractionImages> atImage = await App.Database.GetAttractionImage(temp[0].AttractionID);
                             temp[0].Image = atImage.FirstOrDefault()?.image;
                             await App.Current.MainPage.Navigation.PushAsync(new ChatScreen(groupID, temp[0]));
@@ -260,13 +259,13 @@ namespace GroupDiscount.Droid
                 {
                     string groupID = this.Intent.Extras.GetString("groupid");
 
-                    // Opens its own BackupDB on Chat.db3 because App has not been constructed yet
-                    // at this point and App.Database is not used here.
+                    // Opens a BackupDB of its own on Chat.db3, the file App.Database uses, before
+                    // the app is loaded.
                     BackupDB database = new BackupDB(DependencyService.Get<IDBLocator>().GetFileLocalPath("Chat.db3"));
                     List<UserAttractionInterestWithoutAttraction> presence = await database.GetGroupsAsync();
                     if (presence.Where(i => i.GroupID == groupID).Count() > 0)
                     {
-                        List<Attraction> temp = await database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID.ToString()).First().AttractionID);
+                        List<Attraction> temp = await database.GetAttractionAsync(presence.Where(i => i.GroupID == groupID).First().AttractionID);
                         List<AttractionImages> images = await database.GetAttractionImage(temp[0].AttractionID);
                         temp[0].Image = images.FirstOrDefault()?.image;
                         // The App constructor taking a group and attraction is used so the app

@@ -108,8 +108,8 @@ namespace GroupDiscount
 
             for (int i = 0; i < activeSearches.Count; i++)
             {
-                float a = (float)activeSearches[i].TotalNumberOfPeople;
-                float b = (float)activeSearches[i].Attraction.MinimumNumber;
+                float a = activeSearches[i].TotalNumberOfPeople;
+                float b = activeSearches[i].Attraction.MinimumNumber;
                 // Progress towards the group minimum, rounded to a whole percent; e.g. 7 of a
                 // minimum of 20 gives 35. A MinimumNumber of 0 makes the float division yield
                 // Infinity or NaN rather than throw.

@@ -476,8 +476,8 @@ namespace GroupDiscount
         }
 
         /// <summary>
-        /// Closes the filter panel and reloads the attraction list, presumably so the filter
-        /// choices take effect.
+        /// Closes the filter panel and reloads the attraction list, so the filter choices take
+        /// effect.
         /// </summary>
         private async void Button_Clicked(object sender, EventArgs e)
         {

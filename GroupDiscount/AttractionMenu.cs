@@ -118,8 +118,8 @@ namespace GroupDiscount
                 AttractionRegistrationShadow.FadeTo(.5, 200);
 
                 RegisterButton.IsEnabled = false;
-                // Marks the registration step as open, so the register button stays disabled until
-                // the dialog is dismissed.
+                // Marks the registration step as open, so taps on the tiles are ignored until the
+                // dialog is dismissed.
                 onRegistration = true;
             };
 
@@ -227,7 +227,7 @@ namespace GroupDiscount
 
             }, null);
 
-            // On iOS the controls are set one size above Medium. Each shadow copy gets the same
+            // On iOS the controls are set one point above Medium. Each shadow copy gets the same
             // size as its visible control so the two layers stay aligned. Changing one without the
             // other makes the shadow drift.
             if (DeviceInfo.Platform == DevicePlatform.iOS)

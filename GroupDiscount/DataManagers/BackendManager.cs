@@ -226,8 +226,7 @@ namespace GroupDiscount.DataManagers
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("tablename", tablename));
             parameters.Add(new KeyValuePair<string, string>("userID", userID));
-            ObservableCollection<AttractionWithoutImage> local = await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<ObservableCollection<AttractionWithoutImage>> searchAttractions(String tablename, String userID, String searchTerm)
@@ -237,8 +236,7 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("userID", userID));
             parameters.Add(new KeyValuePair<string, string>("searchTerm", searchTerm));
             parameters.Add(new KeyValuePair<string, string>("isSearch", "true"));
-            ObservableCollection<AttractionWithoutImage> local = await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<ObservableCollection<Attraction>> getAttraction(String tablename, String userID, String attractionID)
@@ -247,8 +245,7 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("tablename", tablename));
             parameters.Add(new KeyValuePair<string, string>("userID", userID));
             parameters.Add(new KeyValuePair<string, string>("attractionID", attractionID));
-            ObservableCollection<Attraction> local = await client.InvokeApiAsync<ObservableCollection<Attraction>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<Attraction>>("Attraction", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<ObservableCollection<AttractionWithoutImage>> getFilteredAttractions(String tablename, String userID, List<int> filters)
@@ -264,8 +261,7 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("isToFilter", "true"));
             parameters.Add(new KeyValuePair<string, string>("thisSucks", "true"));
             // Unlike the other calls here, this one passes no cancellation token.
-            ObservableCollection<AttractionWithoutImage> local = await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<AttractionWithoutImage>>("Attraction", HttpMethod.Get, parameters);
         }
 
 
@@ -276,16 +272,14 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("userID", userID));
             parameters.Add(new KeyValuePair<string, string>("groupID", groupID));
             parameters.Add(new KeyValuePair<string, string>("matched", "true"));
-            DateTime local = await client.InvokeApiAsync<DateTime>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<DateTime>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<ObservableCollection<UserAttractionInterest>> getGroup(string groupID)
         {
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("groupID", groupID));
-            ObservableCollection<UserAttractionInterest> local = await client.InvokeApiAsync<ObservableCollection<UserAttractionInterest>>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<UserAttractionInterest>>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         // Azure Table Users
@@ -293,8 +287,7 @@ namespace GroupDiscount.DataManagers
         {
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("userID", userID));
-            string local = await client.InvokeApiAsync<string>("User", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<string>("User", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         /// <summary>
@@ -306,8 +299,7 @@ namespace GroupDiscount.DataManagers
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("userID", Application.Current.Properties["UserID"].ToString()));
             parameters.Add(new KeyValuePair<string, string>("matched", matched));
-            ObservableCollection<UserAttractionInterest> local = await client.InvokeApiAsync<ObservableCollection<UserAttractionInterest>>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<UserAttractionInterest>>("UserAttractionInterest", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<bool> setUserInterest(string attractionID, string numberOfPeople, DateTime startDate, DateTime endDate)
@@ -393,8 +385,7 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("groupID", groupid));
             parameters.Add(new KeyValuePair<string, string>("column", "ProposedDate"));
 
-            List<DateTime> local = await client.InvokeApiAsync<List<DateTime>>("Groups", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<List<DateTime>>("Groups", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         public async Task<Group> GetGroupInfo(string groupid, int messageNumbers)
@@ -404,8 +395,7 @@ namespace GroupDiscount.DataManagers
             parameters.Add(new KeyValuePair<string, string>("groupID", groupid));
             parameters.Add(new KeyValuePair<string, string>("messageNumbers", messageNumbers.ToString()));
 
-            Group local = await client.InvokeApiAsync<Group>("Groups", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<Group>("Groups", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
 
@@ -414,8 +404,7 @@ namespace GroupDiscount.DataManagers
         {
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("tablename", tablename));
-            ObservableCollection<AttractionType> local = await client.InvokeApiAsync<ObservableCollection<AttractionType>>("AttractionType", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<AttractionType>>("AttractionType", HttpMethod.Get, parameters, CancellationToken.None);
         }
 
         // Azure Table: Chat
@@ -424,8 +413,7 @@ namespace GroupDiscount.DataManagers
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("groupID", groupID));
             parameters.Add(new KeyValuePair<string, string>("messageNumbers", messageNumbers.ToString()));
-            ObservableCollection<ChatMessage> local = await client.InvokeApiAsync<ObservableCollection<ChatMessage>>("Chat", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<ChatMessage>>("Chat", HttpMethod.Get, parameters, CancellationToken.None);
         }
     }
 }

@@ -59,8 +59,7 @@ namespace GroupDiscount.DataManagers
             IDictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add(new KeyValuePair<string, string>("groupID", groupID));
             parameters.Add(new KeyValuePair<string, string>("messageNumbers", messageNumbers.ToString()));
-            ObservableCollection<ChatMessage> local = await client.InvokeApiAsync<ObservableCollection<ChatMessage>>("Chat", HttpMethod.Get, parameters, CancellationToken.None);
-            return local;
+            return await client.InvokeApiAsync<ObservableCollection<ChatMessage>>("Chat", HttpMethod.Get, parameters, CancellationToken.None);
         }
     }
 }

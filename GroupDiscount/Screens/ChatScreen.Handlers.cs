@@ -72,8 +72,8 @@ namespace GroupDiscount.Screens
                     //Enable chat components
                     sendButton.IsEnabled = true;
                     // Opacity is restored here although the offline branch does not change it.
-                    // This covers any earlier change made elsewhere. callVoteButton is not
-                    // re-enabled here.
+                    // This covers any earlier change made elsewhere. callVoteButton is
+                    // re-enabled by CheckVoting below.
                     sendButton.Opacity = 1;
                     sendButton.BackgroundColor = Color.Green;
                     Message.IsEnabled = true;

@@ -194,8 +194,8 @@ namespace GroupDiscount.Screens
 
                                 if (e.userID == "0")
                                 {
-                                    // This flag is set before UpdateGroupInfo runs so that the
-                                    // reload can tell a system message caused it.
+                                    // This flag marks the reload as caused by a system message;
+                                    // UpdateGroupInfo clears it.
                                     systemMessage = true;
                                 }
                                 await UpdateGroupInfo();

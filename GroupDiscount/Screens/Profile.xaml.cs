@@ -148,9 +148,9 @@ namespace GroupDiscount.Screens
                     photoStream.Read(bytes, 0, (int)photoStream.Length);
                     // The local copy keeps the original bytes, while the upload below sends the
                     // 320x240 resized version.
-                    Application.Current.Properties["ProfileImage"] = (object)bytes;
-                    var file = DependencyService.Get<IImageResizer>().ResizeImage(filePath, (float)320, (float)240);
-                    Stream stream = new MemoryStream((Byte[])file);
+                    Application.Current.Properties["ProfileImage"] = bytes;
+                    var file = DependencyService.Get<IImageResizer>().ResizeImage(filePath, 320, 240);
+                    Stream stream = new MemoryStream(file);
                     HttpClient client = new HttpClient();
                     // The backend token is sent by hand because this HttpClient is not the mobile
                     // service client, which would otherwise attach it.
@@ -164,7 +164,7 @@ namespace GroupDiscount.Screens
                 await BackendManager.DefaultManager.CurrentClient.InvokeApiAsync<string>("User", System.Net.Http.HttpMethod.Put, parameters);
                 // The stored name changes only after the PUT returns; an exception from the call
                 // leaves the old name in place.
-                Application.Current.Properties["Name"] = (object)nickname.Text;
+                Application.Current.Properties["Name"] = nickname.Text;
             }
         }
         /// <summary>

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GroupDiscount.Tests
 {
-    /// <summary>Issue 4: every data call of the app's managers against the backend stand-in.</summary>
+    /// <summary>Every data call of the app's managers against the backend stand-in.</summary>
     [Collection("Phone")]
     public class BackendTests
     {

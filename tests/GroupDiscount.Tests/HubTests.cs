@@ -10,7 +10,7 @@ using Xunit;
 
 namespace GroupDiscount.Tests
 {
-    /// <summary>Issue 5: live chat and voting through the app's ChatServices and VoteServices; bob's phone is a plain HubConnection.</summary>
+    /// <summary>Live chat and voting through the app's ChatServices and VoteServices; bob's phone is a plain HubConnection.</summary>
     [Collection("Phone")]
     public class HubTests
     {

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace GroupDiscount.Tests
 {
-    /// <summary>Push messages, their notifications, opening a chat from one, push registration (issue 10).</summary>
+    /// <summary>Push messages, their notifications, opening a chat from one, push registration.</summary>
     [Collection("Phone")]
     public class NotificationTests
     {
